@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+
+namespace norriNia.Command
+{
+    /// <summary>
+    /// Add silently drops commands once 200 are queued; Insert has no limit.
+    /// </summary>
+    public class cCommandList
+    {
+        List<cCommand> _list = new List<cCommand>();
+
+        public void Add(cCommand Command)
+        {
+            if (_list.Count < 200) _list.Add(Command);
+        }
+        /// <summary>
+        /// The index argument is ignored and the command always goes to the front.
+        /// </summary>
+        public void Insert(int index, cCommand Command)
+        {
+            //kolejkuje na początek, pomijam indexowanie. Index określa, które z połączeń obsługuje zapytanie, w GSM nie ma wyboru
+            _list.Insert(0, Command);
+        }
+        public void Remove(cCommand Command)
+        {
+            _list.Remove(Command);
+        }
+        public void Clear()
+        {
+            _list.Clear();
+        }
+        public int Count { get { return _list.Count; } }
+
+        /// <summary>
+        /// Returns null when the queue is empty.
+        /// </summary>
+        public cCommand GetFirstAndRemove()
+        {
+            if (_list.Count > 0)
+            {
+                cCommand cmd = _list[0];
+                Remove(cmd);
+                return cmd;
+            }
+            return null;              
+        }
+
+
+        public cCommand this[int index]
+        {
+            get
+            {
+                return _list[index];
+            }
+        }
+
+        /// <summary>
+        /// znajduje zapytanie oczekujące na odpowiedź na podstawie parametrów ramki wysyłanej
+        /// </summary>
+        public cCommand this[byte Cmd1, byte Cmd2, byte Cmd3]
+        {
+            get
+            {
+                // Only the lookups lock; Add, Insert and Remove do not, so the catch turns a
+                // concurrent change during the scan into a null result.
+                lock (this)
+                {
+                    try
+                    {
+                        //od końca, bo bardziej efektywnie, są wysyłane na koniec
+                        for (int i = _list.Count - 1; i >= 0; i--)
+                        {
+                            if (_list[i].Cmd1 == Cmd1 && _list[i].Cmd2 == Cmd2 && _list[i].Cmd3 == Cmd3)
+                                return _list[i];
+                        }
+                    }
+                    catch
+                    {
+                        return null;
+                    }
+                }
+                return null;
+            }
+        }
+        /// <summary>
+        /// Returns the first match by Cid, or null if none matches.
+        /// </summary>
+        public cCommand this[CId cid]
+        {
+            get
+            {
+                lock (this)
+                {
+
+                    for (int i = 0; i < _list.Count; i++)
+                    {
+                        if (_list[i].Cid == cid)
+                            return _list[i];
+                    }
+                }
+                return null;
+            }
+        }
+        
+        /// <summary>
+        /// True when a queued command has the same three command bytes.
+        /// </summary>
+        public bool IsTxFrame(byte Cmd1, byte Cmd2, byte Cmd3)
+        {
+            return (this[Cmd1, Cmd2, Cmd3] != null);
+        }
+
+    }
+}
