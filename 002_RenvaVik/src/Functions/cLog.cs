@@ -50,7 +50,7 @@ namespace RenvaVik.Functions
                 // The new name, in the same folder, is the two-digit year, month and day, a dash,
                 // hour and minute, an underscore and the original name, so app.log becomes
                 // yyMMdd-HHmm_app.log.
-                fi.MoveTo(fi.DirectoryName + string.Format("\\{0:00}{1:00}{2:00}-{3:00}{4:00}_{5}", dt.Year - 2000, dt.Month, dt.Day, dt.Hour, dt.Minute, fi.Name));
+                fi.MoveTo(System.IO.Path.Combine(fi.DirectoryName, string.Format("{0:00}{1:00}{2:00}-{3:00}{4:00}_{5}", dt.Year - 2000, dt.Month, dt.Day, dt.Hour, dt.Minute, fi.Name)));
             }
         }
 
