@@ -412,6 +412,10 @@ namespace norriNia
                 {
                     CommInterface = new dalleMexCommRS232();
                 }
+                else if (Static.mainConfig.Connection.ConnectionType == CFG.mainConfig.sConnection.eConnectionType.Socket)
+                {
+                    CommInterface = new dalleMexCommSocket();
+                }
                 else
                 {
                     throw new Exception("Brak interfejsu: " + Static.mainConfig.Connection.ConnectionType.ToString());

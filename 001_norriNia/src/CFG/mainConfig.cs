@@ -20,7 +20,8 @@ namespace norriNia.CFG
             public enum eConnectionType
             {
                 RS232 = 0,
-                HTTP = 1
+                HTTP = 1,
+                Socket = 2
             }
 
             public eConnectionType ConnectionType = eConnectionType.RS232;
@@ -57,7 +58,7 @@ namespace norriNia.CFG
             {
                 get
                 {
-                    return Helpers.cHelpers.base64Encode(ETH_User + ":" + ETH_Pass);
+                    return RenvaVik.Functions.Crypt.base64Encode(ETH_User + ":" + ETH_Pass);
                 }
             }
 

@@ -8,7 +8,7 @@ namespace norriNia.Comm
     {
         void Connect();
         void Disconnect();
-        void Send(byte[] Data);
+        void Send(params byte[] Data);
         void Send(byte[] Data, int Index, int Length);
         byte[] GetRxBuffor();
         byte? GetRxByte();

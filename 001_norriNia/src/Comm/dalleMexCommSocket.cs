@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using Vero.Tray;
 using System.IO.Ports;
 using norriNia.Comm;
 

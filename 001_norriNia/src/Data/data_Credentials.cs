@@ -82,7 +82,7 @@ namespace norriNia.Data
             {
                 string bases64 = Encoding.ASCII.GetString(Data);
                 bases64 = bases64.Substring(0, bases64.IndexOf('\0'));
-                string oot = cHelpers.base64Decode(bases64);
+                string oot = RenvaVik.Functions.Crypt.base64Decode(bases64);
                 string[] spl = oot.Split(new char[] { ':' });
                 Login = spl[0];
                 Haslo = spl[1];
@@ -103,7 +103,7 @@ namespace norriNia.Data
                 throw new Exception("Niepoprawny login");
             if (!CheckString(Haslo))
                 throw new Exception("Niepoprawne hasło");
-            string base64 = cHelpers.base64Encode(Login + ":" + Haslo);
+            string base64 = RenvaVik.Functions.Crypt.base64Encode(Login + ":" + Haslo);
             byte[] tmp = Encoding.ASCII.GetBytes(base64);
             byte[] tmp2 = new byte[30];
             for (int i = 0; i < tmp2.Length; i++)

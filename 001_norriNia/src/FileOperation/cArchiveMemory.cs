@@ -32,7 +32,7 @@ namespace norriNia.FileOperation
                 _Params[i].Value = _Params[i].GetBaseData();
                 try
                 {
-                    byte[] b = Data.cBaseData.Cut(_data, index + _Params[i].index, _Params[i].DataLength);
+                    byte[] b = norriNia.Data.cBaseData.Cut(_data, index + _Params[i].index, _Params[i].DataLength);
                     _Params[i].Value.FromData(b);
                 }
                 catch (Exception)
