@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using norriNia;
+using norriNia.Command;
+using norriNia.Comm;
+using norriNia.Data;
+using Xunit;
+using Conn = norriNia.CFG.mainConfig.sConnection.eConnectionType;
+
+public class ControllerTests
+{
+    /// <summary>
+    /// One line to the controller's stand-in, as the program uses it: the version, the status, a
+    /// parameter written and read back, a NAK, and a stand-in that stops answering and comes back.
+    /// </summary>
+    static void Exercise(Conn type)
+    {
+        using (Stand c = Stand.Controller("version=1.2.3.4"))
+        {
+            Settings.For(type, c);
+            List<cCommand> done = new List<cCommand>();
+            List<string> events = new List<string>();
+            dalleMex dm = Ui.Run(() => new dalleMex());
+            try
+            {
+                dm.CommandCompleted += (s, a) => done.Add(a.Command);
+                dm.Connected += (s, a) => events.Add("Connected");
+                dm.Disconnected += (s, a) => events.Add("Disconnected");
+                dm.LogAdd += (s, a) => events.Add(a.LogText);
+                Assert.True(Ui.Run(() => dm.Connect()));
+
+                dm.Send(cCommand.GetCmd(eCommandName.CMD_CFG_VERSION));
+                dm.SendNow(cCommand.GetCmd(eCommandName.GetStatus), "status");
+                dm.Send(cCommand.GetCmd(eCommandName.Set_TempZadCO, new data_P_short(65)), false, "write");
+                dm.Send(cCommand.GetCmd(eCommandName.Get_TempZadCO), true, "read");
+                dm.Send(cCommand.GetCmd(eCommandName.Get_TempZadCO), true, "skipped");
+                dm.Send(new cCommand(2, 0, 0x18) { SndData = new data_TabShort(new short[] { 1, 2, 3 }) }, "nak");
+                Ui.WaitFor(() => done.Count == 5, what: "five replies");
+
+                Assert.All(done.Take(4), cmd => Assert.Equal(eCommandStatus.Ok, cmd.Status));
+                Assert.Equal("status", done[0].ID);
+                Assert.Equal(21.5f, ((data_Status)done[0].RcvData).TEMP_WEW.Value);
+                Assert.Equal(new Version(1, 2, 3, 4), dm.DeviceVersion);
+                Assert.Equal(65, ((data_P_short)done.Single(d => d.ID == "read").RcvData).Value);
+                Assert.Equal(eCommandStatus.ErrorNAK, done[4].Status);
+                Assert.Equal(cFrame.eNAK_Error.ERR_WRONG_DATA, done[4].NAKError.Single());
+                Assert.Equal("Bład w polu DATA", done[4].NakErrorsString);
+                Assert.Equal(eConnectionStatus.Ok, dm.ConnectionStatus);
+                Assert.Contains("Connected", events);
+                Assert.True(dm.Statistics.FramesSend >= 5);
+                Assert.StartsWith(type.ToString(), dm.ConnectionInfo);
+
+                // The stand-in stops answering: the command times out and the connection is lost,
+                // then it answers again and the connection comes back.
+                c.Signal("STOP");
+                cCommand probe = cCommand.GetCmd(eCommandName.CMD_CFG_VERSION);
+                probe.TimeOut = 0;
+                dm.Send(probe);
+                Ui.WaitFor(() => done.Count == 6 && events.Contains("Disconnected"), 20000, "the timeout");
+                Assert.Equal(eCommandStatus.ErrorTimeOut, done[5].Status);
+                Assert.Equal(eConnectionStatus.NotConnect, dm.ConnectionStatus);
+                c.Signal("CONT");
+                events.Clear();
+                Ui.WaitFor(() =>
+                {
+                    if (dm.CommandList.Count == 0) dm.Send(cCommand.GetCmd(eCommandName.CMD_CFG_VERSION));
+                    return events.Contains("Connected");
+                }, 20000, "the reconnect");
+                Assert.Equal(eConnectionStatus.Ok, dm.ConnectionStatus);
+            }
+            finally
+            {
+                dm.Dispose();
+            }
+        }
+    }
+
+    [Fact]
+    public void J2_Commands_over_http()
+    {
+        Exercise(Conn.HTTP);
+    }
+
+    [Fact]
+    public void J3_Commands_over_rs232()
+    {
+        Exercise(Conn.RS232);
+    }
+
+    [Fact]
+    public void J4_Commands_over_the_socket()
+    {
+        Exercise(Conn.Socket);
+    }
+}
