@@ -36,12 +36,6 @@ namespace norriNia
             Controls.AddRange(new Control[] { dioda, belka, lista });
 
             log = new cLog(Path.Combine(Static.mainConfig.AppDataPath, "norriNia.log"));
-            dallemex = new dalleMex();
-            dallemex.LogAdd += dallemex_LogAdd;
-            dallemex.Connected += dallemex_ConnectionChanged;
-            dallemex.Disconnected += dallemex_ConnectionChanged;
-            forms = new cForms(this, dallemex);
-            versionControl = new cVersionControl(dallemex, GetType().Assembly.GetName().Version, Static.mainConfig);
         }
 
         void dallemex_LogAdd(object sender, dalleMex.LogEventArgs args)
@@ -51,17 +45,29 @@ namespace norriNia
             lista.TopIndex = lista.Items.Count - 1;
         }
 
-        void dallemex_ConnectionChanged(object sender, EventArgs args)
+        /// <summary>
+        /// The event comes before ConnectionStatus changes, so the state is taken from it.
+        /// </summary>
+        void ShowConnection(bool connected)
         {
-            dioda.DiodeState = dallemex.ConnectionStatus == eConnectionStatus.Ok;
+            dioda.DiodeState = connected;
             belka.BG_Text = dallemex.ConnectionInfo;
         }
 
+        /// <summary>
+        /// The version check starts after Connect, which empties the queue of commands.
+        /// </summary>
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            dallemex = new dalleMex();
+            dallemex.LogAdd += dallemex_LogAdd;
+            dallemex.Connected += (s, a) => ShowConnection(true);
+            dallemex.Disconnected += (s, a) => ShowConnection(false);
+            forms = new cForms(this, dallemex);
             dallemex.Connect();
             belka.BG_Text = dallemex.ConnectionInfo;
+            versionControl = new cVersionControl(dallemex, GetType().Assembly.GetName().Version, Static.mainConfig);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
