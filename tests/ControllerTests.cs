@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using norriNia;
 using norriNia.Command;
 using norriNia.Comm;
 using norriNia.Data;
+using RenvaVik.Controls;
+using RenvaVik.Xml;
 using Xunit;
 using Conn = norriNia.CFG.mainConfig.sConnection.eConnectionType;
 
@@ -73,6 +78,39 @@ public class ControllerTests
             {
                 dm.Dispose();
             }
+        }
+    }
+
+    [Fact]
+    public void J1_The_main_window_connects()
+    {
+        using (Stand c = Stand.Controller())
+        {
+            string folder = Path.Combine(c.Dir, "settings");
+            XmlConfig xml = new XmlConfig(Path.Combine(folder, "norriNia.xml"));
+            xml.SetValue("Connection", "ConnectionType", (int)Conn.HTTP);
+            xml.SetValue("Connection", "ETH_HTTPPort", c.Ports["http"]);
+
+            Thread program = new Thread(() => typeof(dalleMex).Assembly.EntryPoint.Invoke(null, new object[] { new[] { folder } }));
+            program.SetApartmentState(ApartmentState.STA);
+            program.Start();
+            Form main = null;
+            Ui.WaitFor(() => (main = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is MainForm)) != null, what: "the main window");
+            Func<Func<object>, object> on = f => main.Invoke(f);
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (!(bool)on(() => main.Controls.OfType<Dioda>().Single().DiodeState) && DateTime.Now < end)
+                Thread.Sleep(50);
+
+            Assert.True((bool)on(() => main.Controls.OfType<Dioda>().Single().DiodeState));
+            Assert.Equal("HTTP 127.0.0.1:" + c.Ports["http"], on(() => main.Controls.OfType<BelkaGradient>().Single().BG_Text));
+            string[] lines = (string[])on(() => main.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray());
+            Assert.Contains(lines, l => l.EndsWith("Nawiązano połaczenie ze sterownikiem."));
+            on(() => { main.Close(); return null; });
+            Assert.True(program.Join(10000));
+
+            Assert.Contains("Nawiązano połaczenie ze sterownikiem.", File.ReadAllText(Path.Combine(folder, "norriNia.log"), System.Text.Encoding.GetEncoding("windows-1250")));
+            Assert.Contains("ETH_User", File.ReadAllText(Path.Combine(folder, "norriNia.xml")));
+            Assert.True(File.Exists(Path.Combine(folder, "SpeedConnections.dat")));
         }
     }
 
