@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace norriNia.Command
 {
     /// <summary>
-    /// Add silently drops commands once 200 are queued; Insert has no limit.
+    /// Add silently drops commands once 200 are queued; Insert has no limit. Commands are queued
+    /// from the UI thread and taken by dalleMex's worker, so every change locks the list.
     /// </summary>
     public class cCommandList
     {
@@ -12,7 +13,7 @@ namespace norriNia.Command
 
         public void Add(cCommand Command)
         {
-            if (_list.Count < 200) _list.Add(Command);
+            lock (this) if (_list.Count < 200) _list.Add(Command);
         }
         /// <summary>
         /// The index argument is ignored and the command always goes to the front.
@@ -20,15 +21,15 @@ namespace norriNia.Command
         public void Insert(int index, cCommand Command)
         {
             //kolejkuje na początek, pomijam indexowanie. Index określa, które z połączeń obsługuje zapytanie, w GSM nie ma wyboru
-            _list.Insert(0, Command);
+            lock (this) _list.Insert(0, Command);
         }
         public void Remove(cCommand Command)
         {
-            _list.Remove(Command);
+            lock (this) _list.Remove(Command);
         }
         public void Clear()
         {
-            _list.Clear();
+            lock (this) _list.Clear();
         }
         public int Count { get { return _list.Count; } }
 
@@ -62,8 +63,6 @@ namespace norriNia.Command
         {
             get
             {
-                // Only the lookups lock; Add, Insert and Remove do not, so the catch turns a
-                // concurrent change during the scan into a null result.
                 lock (this)
                 {
                     try
