@@ -101,6 +101,17 @@ class Stand : IDisposable
 
     public string SerialPort;
 
+    /// <summary>
+    /// The update server's stand-in on the port that http_proxy names, as tests/run.sh sets it:
+    /// the program's WebClient reaches go.updates.example through it.
+    /// </summary>
+    public static Stand Updates()
+    {
+        string proxy = Environment.GetEnvironmentVariable("http_proxy");
+        if (proxy == null) throw new Exception("http_proxy must name the update server's stand-in, as tests/run.sh sets it");
+        return new Stand("UpdateServer.exe", "port=" + new Uri(proxy).Port, "folder=$DIR");
+    }
+
     public string Card
     {
         get { return Path.Combine(Dir, "card"); }

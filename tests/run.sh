@@ -18,4 +18,5 @@ dotnet build tests/Tests.csproj
 
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 xvfb-run -a env LD_PRELOAD="$PWD/stubs/ptyfix.so" \
+    http_proxy=http://127.0.0.1:18080 no_proxy=127.0.0.1,localhost \
     mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow
