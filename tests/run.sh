@@ -5,13 +5,22 @@ cd "$(dirname "$0")/.."
 SUDO=""; [ "$(id -u)" = 0 ] || SUDO=sudo
 
 need=""
-for p in mono-complete xvfb xauth socat gcc; do
+for p in mono-complete xvfb xauth socat gcc postgresql odbc-postgresql unixodbc; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
     $SUDO apt-get update
     $SUDO env DEBIAN_FRONTEND=noninteractive apt-get install -y $need
 fi
+
+# PostgreSQL on port 5432, with the user and database that the database tests use.
+as_postgres() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else sudo -u postgres "$@"; fi; }
+pg_isready -q -h 127.0.0.1 || $SUDO service postgresql start
+for i in $(seq 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
+[ "$(as_postgres psql -tAc "SELECT 1 FROM pg_roles WHERE rolname = 'norrinia'")" = 1 ] \
+    || as_postgres psql -c "CREATE USER norrinia PASSWORD 'norrinia'"
+[ "$(as_postgres psql -tAc "SELECT 1 FROM pg_database WHERE datname = 'norrinia'")" = 1 ] \
+    || as_postgres createdb -O norrinia norrinia
 
 gcc -shared -fPIC -o stubs/ptyfix.so stubs/ptyfix.c -ldl
 dotnet build tests/Tests.csproj
