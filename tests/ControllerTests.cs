@@ -53,6 +53,7 @@ public class ControllerTests
                 Assert.Equal("Bład w polu DATA", done[4].NakErrorsString);
                 Assert.Equal(eConnectionStatus.Ok, dm.ConnectionStatus);
                 Assert.Contains("Connected", events);
+                Assert.Contains("Połączenie zostało otwarte.", events);
                 Assert.True(dm.Statistics.FramesSend >= 5);
                 Assert.StartsWith(type.ToString(), dm.ConnectionInfo);
 
@@ -62,17 +63,22 @@ public class ControllerTests
                 cCommand probe = cCommand.GetCmd(eCommandName.CMD_CFG_VERSION);
                 probe.TimeOut = 0;
                 dm.Send(probe);
-                Ui.WaitFor(() => done.Count == 6 && events.Contains("Disconnected"), 20000, "the timeout");
+                Ui.WaitFor(() => done.Count == 6 && events.Contains("Disconnected") && dm.ConnectionStatus == eConnectionStatus.NotConnect, 20000, "the timeout");
                 Assert.Equal(eCommandStatus.ErrorTimeOut, done[5].Status);
-                Assert.Equal(eConnectionStatus.NotConnect, dm.ConnectionStatus);
                 c.Signal("CONT");
                 events.Clear();
                 Ui.WaitFor(() =>
                 {
                     if (dm.CommandList.Count == 0) dm.Send(cCommand.GetCmd(eCommandName.CMD_CFG_VERSION));
-                    return events.Contains("Connected");
+                    return events.Contains("Connected") && dm.ConnectionStatus == eConnectionStatus.Ok;
                 }, 20000, "the reconnect");
-                Assert.Equal(eConnectionStatus.Ok, dm.ConnectionStatus);
+
+                if (type == Conn.HTTP)
+                {
+                    Static.mainConfig.Connection.ETH_Pass = "zle";
+                    dm.Send(cCommand.GetCmd(eCommandName.CMD_CFG_VERSION));
+                    Ui.WaitFor(() => dm.ConnectionStatus == eConnectionStatus.ErrorLoginPassword, what: "the wrong password");
+                }
             }
             finally
             {

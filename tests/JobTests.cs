@@ -97,7 +97,6 @@ public class JobTests
                 Static.mainConfig.Connection.ETH_Pass = "zle";
                 h.ReadAll(true);
                 Ui.WaitFor(() => events.Contains("error"), what: "the error");
-                Assert.Equal(eConnectionStatus.ErrorLoginPassword, dm.ConnectionStatus);
             }
             finally
             {
