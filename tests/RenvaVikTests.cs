@@ -155,9 +155,11 @@ public class RenvaVikTests
                 Bitmap b = new Bitmap(200, 60);
                 using (Graphics g = Graphics.FromImage(b))
                 {
-                    g.TranslateTransform(0, 0); combo.Draw(g, 0);
-                    g.TranslateTransform(0, 20); combo.Draw(g, 1);
-                    g.TranslateTransform(0, 20); combo.Draw(g, 2);
+                    combo.Draw(g, 0);
+                    g.TranslateTransform(0, 20);
+                    combo.Draw(g, 1);
+                    g.TranslateTransform(0, 20);
+                    combo.Draw(g, 2);
                 }
                 Assert.Equal(Color.Blue.ToArgb(), b.GetPixel(8, 8).ToArgb());
                 Func<Color, bool> red = c => c.R > 150 && c.G < 100;
