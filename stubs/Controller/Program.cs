@@ -47,7 +47,12 @@ namespace Controller
             if (cfg.ContainsKey("socket"))
                 ready += " socket=" + Listen(cfg["socket"], Socket);
             if (cfg.ContainsKey("serial"))
-                new Thread(Serial).Start(new FileStream(cfg["serial"], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1));
+            {
+                // One stream reads and another writes: a FileStream's buffer is not safe for a
+                // reader and a writer at once.
+                serial = new FileStream(cfg["serial"], FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+                new Thread(Serial).Start(new FileStream(cfg["serial"], FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1));
+            }
             Console.WriteLine(ready);
         }
 
@@ -187,12 +192,12 @@ namespace Controller
 
         static void Serial(object port)
         {
-            serial = (FileStream)port;
+            FileStream input = (FileStream)port;
             new Thread(() =>
             {
                 byte[] rx = new byte[4096];
                 int n;
-                while ((n = serial.Read(rx, 0, rx.Length)) > 0)
+                while ((n = input.Read(rx, 0, rx.Length)) > 0)
                     for (int i = 0; i < n; i++) serialRx.Add(rx[i]);
             }) { IsBackground = true }.Start();
 
