@@ -202,6 +202,8 @@ public class JobTests
                 events.Clear();
                 Ui.Run(() => fd.Download("/www/none.bin"));
                 Ui.WaitFor(() => events.Contains("notfound"), what: "the missing file");
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(1, Ui.Run(() => events.Count(e => e == "notfound")));
                 Assert.Equal(cFileDownloader.eState.ErrorFileNotFound, fd.Status);
 
                 Ui.Run(() => { fd.Download(name + "x"); fd.Abort(); });

@@ -137,6 +137,7 @@ namespace norriNia.FileOperation
                     if (args.Command.Status != eCommandStatus.Ok) // Plik nie znaleziony!
                     {
                         tm.Stop();
+                        _Abort = true; // the file info that follows is not reported missing again
                         _CurrentState = eState.ErrorFileNotFound;
                         PostCallback(FileNotFoundErrorEventHandler, EventArgs.Empty);
                     }
