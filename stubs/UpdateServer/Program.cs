@@ -53,7 +53,9 @@ namespace UpdateServer
                 string file = parts.Length > 2 && parts[1] == "link" && parts[2] == Path.GetFileName(parts[2]) ? Path.Combine(folder, parts[2]) : null;
                 byte[] body = file != null && File.Exists(file) ? File.ReadAllBytes(file) : new byte[0];
                 string status = file != null && File.Exists(file) ? "200 OK" : "404 Not Found";
-                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/octet-stream\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                // As a proxy it says so in Proxy-Connection too, the header that a client asking a
+                // proxy reads; otherwise it keeps the closed connection for its next request.
+                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: application/octet-stream\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\nProxy-Connection: close\r\n\r\n");
                 s.Write(head, 0, head.Length);
                 s.Write(body, 0, body.Length);
             }
