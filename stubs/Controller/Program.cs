@@ -268,8 +268,9 @@ namespace Controller
                     return;
                 }
                 page.CopyTo(obraz, page_nr * 256);
+                // Each page is in the flash before its '!' goes out, as the device's would be.
+                File.WriteAllBytes(sterownik.CardFile("FLASH.BIN"), obraz);
             }
-            File.WriteAllBytes(sterownik.CardFile("FLASH.BIN"), obraz);
         }
     }
 }
