@@ -43,14 +43,15 @@ public class ControllerTests
                 dm.Send(new cCommand(2, 0, 0x18) { SndData = new data_TabShort(new short[] { 1, 2, 3 }) }, "nak");
                 Ui.WaitFor(() => done.Count == 5, what: "five replies");
 
-                Assert.All(done.Take(4), cmd => Assert.Equal(eCommandStatus.Ok, cmd.Status));
-                Assert.Equal("status", done[0].ID);
-                Assert.Equal(21.5f, ((data_Status)done[0].RcvData).TEMP_WEW.Value);
+                // The worker may already hold the version when the status is put first.
+                cCommand nak = done.Single(d => d.ID == "nak");
+                Assert.All(done.Where(d => d != nak), cmd => Assert.Equal(eCommandStatus.Ok, cmd.Status));
+                Assert.Equal(21.5f, ((data_Status)done.Single(d => d.ID == "status").RcvData).TEMP_WEW.Value);
                 Assert.Equal(new Version(1, 2, 3, 4), dm.DeviceVersion);
                 Assert.Equal(65, ((data_P_short)done.Single(d => d.ID == "read").RcvData).Value);
-                Assert.Equal(eCommandStatus.ErrorNAK, done[4].Status);
-                Assert.Equal(cFrame.eNAK_Error.ERR_WRONG_DATA, done[4].NAKError.Single());
-                Assert.Equal("Bład w polu DATA", done[4].NakErrorsString);
+                Assert.Equal(eCommandStatus.ErrorNAK, nak.Status);
+                Assert.Equal(cFrame.eNAK_Error.ERR_WRONG_DATA, nak.NAKError.Single());
+                Assert.Equal("Bład w polu DATA", nak.NakErrorsString);
                 Assert.Equal(eConnectionStatus.Ok, dm.ConnectionStatus);
                 Assert.Contains("Connected", events);
                 Assert.Contains("Połączenie zostało otwarte.", events);
@@ -109,7 +110,12 @@ public class ControllerTests
 
             Assert.True((bool)on(() => main.Controls.OfType<Dioda>().Single().DiodeState));
             Assert.Equal("HTTP 127.0.0.1:" + c.Ports["http"], on(() => main.Controls.OfType<BelkaGradient>().Single().BG_Text));
-            string[] lines = (string[])on(() => main.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray());
+            // Under Mono every posted event runs on the first UI thread, here the tests' own, so
+            // the log may grow while it is read; it is read again then.
+            string[] lines = null;
+            for (int i = 0; lines == null; i++)
+                try { lines = (string[])on(() => main.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray()); }
+                catch (InvalidOperationException) when (i < 20) { }
             Assert.Contains(lines, l => l.EndsWith("Nawiązano połaczenie ze sterownikiem."));
             on(() => { main.Close(); return null; });
             Assert.True(program.Join(10000));

@@ -127,6 +127,9 @@ class Stand : IDisposable
     public void Signal(string signal)
     {
         Process.Start("kill", "-" + signal + " " + stand.Id).WaitForExit();
+        // The signal takes effect when the stand-in is next scheduled; wait until it has.
+        for (int i = 0; i < 250 && (File.ReadAllText("/proc/" + stand.Id + "/stat").Split(' ')[2] == "T") != (signal == "STOP"); i++)
+            Thread.Sleep(20);
     }
 
     public void Dispose()
@@ -134,7 +137,7 @@ class Stand : IDisposable
         processes.Add(stand);
         foreach (Process p in processes)
         {
-            try { p.Kill(); p.WaitForExit(2000); } catch (InvalidOperationException) { }
+            try { p.Kill(); p.WaitForExit(2000); } catch (InvalidOperationException) { } catch (System.ComponentModel.Win32Exception) { } // already gone
         }
         folders.Add(Dir);
         foreach (string d in folders)

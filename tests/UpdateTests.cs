@@ -111,7 +111,7 @@ public class UpdateTests
         cUpgradeWWW up = Ui.Run(() => new cUpgradeWWW());
         up.OperationPart += (s, a) => events.Add("part");
         up.OperationComplette += (s, a) => events.Add("complete");
-        up.OperationError += (s, a) => events.Add("error");
+        up.OperationError += (s, a) => { events.Add("error"); events.Add(a.Text); };
         up.LogLine += (s, a) => events.Add(a.Text);
         return up;
     }
@@ -137,7 +137,8 @@ public class UpdateTests
 
             events.Clear();
             Ui.Run(() => Upgrade(events).Start());
-            Ui.WaitFor(() => events.Contains("complete"), what: "the upload of a fetched zip");
+            Ui.WaitFor(() => events.Contains("complete") || events.Contains("error"), what: "the upload of a fetched zip");
+            Assert.True(events.Contains("complete"), string.Join("\n", events));
             Assert.Equal("<html>1.2</html>", File.ReadAllText(Path.Combine(c.Card, "www", "index.htm")));
 
             events.Clear();
