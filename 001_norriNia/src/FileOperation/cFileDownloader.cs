@@ -95,6 +95,7 @@ namespace norriNia.FileOperation
                     if (args.Command.Status != eCommandStatus.Ok) // Plik nie znaleziony!
                     {
                         tm.Stop();
+                        _Abort = true; // the CRC's reply, when it comes later, is not reported missing again
                         _CurrentState = eState.ErrorFileNotFound;
                         PostCallback(FileNotFoundErrorEventHandler, EventArgs.Empty);
                     }
@@ -137,7 +138,7 @@ namespace norriNia.FileOperation
                     if (args.Command.Status != eCommandStatus.Ok) // Plik nie znaleziony!
                     {
                         tm.Stop();
-                        _Abort = true; // the file info that follows is not reported missing again
+                        _Abort = true; // nor is the file info's
                         _CurrentState = eState.ErrorFileNotFound;
                         PostCallback(FileNotFoundErrorEventHandler, EventArgs.Empty);
                     }
