@@ -26,6 +26,15 @@ gcc -shared -fPIC -o stubs/ptyfix.so stubs/ptyfix.c -ldl
 dotnet build tests/Tests.csproj
 
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-xvfb-run -a env LD_PRELOAD="$PWD/stubs/ptyfix.so" \
-    http_proxy=http://127.0.0.1:18080 no_proxy=127.0.0.1,localhost \
-    mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow
+run_tests() {
+    xvfb-run -a env LD_PRELOAD="$PWD/stubs/ptyfix.so" \
+        http_proxy=http://127.0.0.1:18080 no_proxy=127.0.0.1,localhost \
+        mono "$runner" tests/bin/Debug/net48/Tests.dll -noshadow 2>&1 | tee tests/bin/run.log
+}
+# On a busy machine Mono's Windows Forms at times fails to open the display (seen when garbage
+# collection on another thread interrupts the handshake); the runner stops at once, and only
+# then are the tests run once more.
+if ! run_tests; then
+    grep -q "Could not open display" tests/bin/run.log || exit 1
+    run_tests
+fi
