@@ -38,7 +38,7 @@ namespace norriNia.Command
         /// </summary>
         public cCommand GetFirstAndRemove()
         {
-            if (_list.Count > 0)
+            lock (this) if (_list.Count > 0)
             {
                 cCommand cmd = _list[0];
                 Remove(cmd);
