@@ -339,6 +339,7 @@ public class ProgramTests
         Assert.False(a.IsTheSameAs(b));
         Assert.Equal("HTTP, 10.0.0.1:80, User:admin", b.ToString());
         Assert.Equal("RS232, COM1", new mainConfig.sConnection().ToString());
+        Assert.Equal("Socket, 127.0.0.1:32025", new mainConfig.sConnection { ConnectionType = Conn.Socket }.ToString());
 
         string file = Path.GetTempFileName();
         try

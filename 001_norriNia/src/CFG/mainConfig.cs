@@ -84,6 +84,7 @@ namespace norriNia.CFG
                 {
                     case eConnectionType.RS232: return "RS232, " + RS232_PortName;
                     case eConnectionType.HTTP: return "HTTP, " + ETH_Host + ":" + ETH_HTTPPort.ToString() + ", User:" + ETH_User;
+                    case eConnectionType.Socket: return "Socket, " + ETH_Host + ":" + ETH_Port.ToString();
                     default:
                         return "????";
                 }
