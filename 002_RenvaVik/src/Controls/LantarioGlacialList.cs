@@ -160,8 +160,8 @@ namespace RenvaVik.Controls
                 // behind the message.
                 e.Graphics.FillRectangle(new SolidBrush(this.BackColor), new Rectangle(0, 2 + this.HeaderHeight, this.Width, this.Height - this.HeaderHeight - 2));
 
-                // Centered both ways on the full control rectangle, in NoDataFontColor.
-                e.Graphics.DrawString(_NoDataText, new Font("verdana", 8f, FontStyle.Bold), new SolidBrush(this._NoDataFontColor), new RectangleF(0, 0, this.Width, this.Height), sf);
+                // Centered both ways on the full control rectangle, in NoDataFont and NoDataFontColor.
+                e.Graphics.DrawString(_NoDataText, _NoDataFont, new SolidBrush(this._NoDataFontColor), new RectangleF(0, 0, this.Width, this.Height), sf);
             }
 
 
