@@ -82,6 +82,9 @@ public class RenvaVikTests
             Assert.Equal("app.log", files[1]);
             Assert.Contains("pierwsza", File.ReadAllText(Path.Combine(dir, files[0]), Encoding.GetEncoding("windows-1250")));
             Assert.Contains("druga", File.ReadAllText(file));
+            cLog plain = new cLog(Path.Combine(dir, "plain.log")) { AddDateTime = false };
+            plain.LogAdd("bez daty");
+            Assert.Equal("bez daty" + Environment.NewLine, File.ReadAllText(Path.Combine(dir, "plain.log")));
         }
         finally
         {

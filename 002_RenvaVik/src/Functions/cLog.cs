@@ -1,5 +1,5 @@
 /*
- * Appends timestamped lines to a text log in the windows-1250 code page. Before each write,
+ * Appends lines (timestamped if AddDateTime) to a text log in windows-1250. Before each write,
  * CheckFile creates the folder if needed. Once the file exceeds MaxSize bytes, CheckFile renames
  * it aside so the next line starts a new file. LogAdd swallows every error, so logging never
  * throws to the caller.
@@ -63,9 +63,9 @@ namespace RenvaVik.Functions
                 System.IO.StreamWriter sw = new System.IO.StreamWriter(LogFile, true,
                         System.Text.Encoding.GetEncoding("windows-1250"));
 
-                // Every line starts with the current time in yyyy-MM-dd HH:mm:ss form followed by
-                // "> ".
-                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "> " + Text);
+                // With AddDateTime, the line starts with the current time in yyyy-MM-dd HH:mm:ss
+                // form followed by "> ".
+                sw.WriteLine((AddDateTime ? DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "> " : "") + Text);
                 sw.Close();
             }
             catch { }
