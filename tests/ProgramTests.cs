@@ -3,6 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using norriNia;
 using norriNia.CFG;
@@ -12,6 +14,7 @@ using norriNia.Data;
 using norriNia.FileOperation;
 using norriNia.Helpers;
 using norriNia.Parametr;
+using ICSharpCode.SharpZipLib.Zip;
 using RenvaVik.Xml;
 using Xunit;
 using Conn = norriNia.CFG.mainConfig.sConnection.eConnectionType;
@@ -209,6 +212,17 @@ public class ProgramTests
 
             loaded.LoadFromStream(new MemoryStream(new byte[] { 1, 2, 3 }));
             Assert.Null(loaded.ParamList);
+            // A file that names a type no parameter has: the type is never built.
+            MemoryStream foreign = new MemoryStream();
+            using (ZipOutputStream zip = new ZipOutputStream(foreign) { IsStreamOwner = false })
+            {
+                zip.PutNextEntry(new ZipEntry("param_0.param"));
+                new BinaryFormatter().Serialize(zip, new Foreign());
+            }
+            foreign.Position = 0;
+            loaded.LoadFromStream(foreign);
+            Assert.False(Foreign.Built);
+            Assert.Equal(0, loaded.ParamList.Count);
             File.WriteAllText(file, "nie zip");
             Assert.Null(loaded.GetInfoFromFile(file));
         }
@@ -217,6 +231,14 @@ public class ProgramTests
             dm.Dispose();
             File.Delete(file);
         }
+    }
+
+    [Serializable]
+    public class Foreign
+    {
+        public static bool Built;
+        [OnDeserialized]
+        void Done(StreamingContext c) { Built = true; }
     }
 
     static byte[] Archive(cArchiveBase.eArchiveType type, byte major, byte minor, int length)

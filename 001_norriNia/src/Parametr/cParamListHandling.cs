@@ -6,6 +6,7 @@ using norriNia.Command;
 using System.Runtime.CompilerServices;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace norriNia.Parametr
@@ -168,7 +169,7 @@ namespace norriNia.Parametr
         public cParamList.sInfo? GetInfoFromFile(String file)
         {
             cParamList.sInfo? info = null;
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new ParamFileBinder() };
             try
             {
                 ZipInputStream s = new ZipInputStream(File.OpenRead(file));
@@ -205,7 +206,7 @@ namespace norriNia.Parametr
            
             ParamList = new cParamList(new byte[0]);
             ParamList.Clear();
-            BinaryFormatter bf = new BinaryFormatter();
+            BinaryFormatter bf = new BinaryFormatter { Binder = new ParamFileBinder() };
             try
             {
 
@@ -307,6 +308,21 @@ namespace norriNia.Parametr
         #endregion // Events
 
         private string zipPassword = "123";
+
+        /// <summary>
+        /// A parameter file holds only the program's own types, Version and IPAddress; any other
+        /// type that a file names is refused before it is built.
+        /// </summary>
+        private class ParamFileBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type t = Type.GetType(typeName + ", " + assemblyName);
+                if (t != null && (t.Assembly == typeof(cParamList).Assembly || t == typeof(Version) || t == typeof(System.Net.IPAddress)))
+                    return t;
+                throw new SerializationException("Niedozwolony typ w pliku parametrów: " + typeName);
+            }
+        }
 
         #region IDisposable Members
 
