@@ -130,6 +130,27 @@ public class ControllerTests
     public void J2_Commands_over_http()
     {
         Exercise(Conn.HTTP);
+
+        // A version text that is no version: the reply completes and the next command goes out.
+        using (Stand c = Stand.Controller("version=v1"))
+        {
+            Settings.For(Conn.HTTP, c);
+            List<cCommand> done = new List<cCommand>();
+            dalleMex dm = Ui.Run(() => new dalleMex());
+            try
+            {
+                dm.CommandCompleted += (s, a) => done.Add(a.Command);
+                Ui.Run(() => dm.Connect());
+                dm.Send(cCommand.GetCmd(eCommandName.CMD_CFG_VERSION));
+                dm.Send(cCommand.GetCmd(eCommandName.GetStatus));
+                Ui.WaitFor(() => done.Count == 2, what: "both replies");
+                Assert.Equal("v1", done[0].RcvData.ToString());
+            }
+            finally
+            {
+                dm.Dispose();
+            }
+        }
     }
 
     [Fact]

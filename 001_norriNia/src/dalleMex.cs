@@ -592,13 +592,15 @@ namespace norriNia
         public event GenericEventHandler<CommandCompletedEventArgs> CommandCompleted;
         /// <summary>
         /// A successful version reply also updates DeviceVersion; a malformed version string
-        /// throws.
+        /// leaves it as it was.
         /// </summary>
         private void _CommandCompleted(cCommand Command)
         {
-            if (Command.CommandName == eCommandName.CMD_CFG_VERSION && Command.Status == eCommandStatus.Ok && Command.RcvData != null)
+            Version Wersja;
+            if (Command.CommandName == eCommandName.CMD_CFG_VERSION && Command.Status == eCommandStatus.Ok && Command.RcvData != null
+                && Version.TryParse(((data_P_string)Command.RcvData).Value, out Wersja))
             {
-                _DeviceVersion = new Version(((data_P_string)Command.RcvData).Value);
+                _DeviceVersion = Wersja;
             }
 
             CommandCompletedEventArgs e = new CommandCompletedEventArgs();
