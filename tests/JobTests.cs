@@ -315,7 +315,7 @@ public class JobTests
     [Fact]
     public void J13_Firmware_flashed_over_rs232()
     {
-        using (Stand c = Stand.Controller())
+        using (Stand c = Stand.Controller("pagesize=128"))
         {
             byte[] image = Enumerable.Range(0, 1000).Select(i => (byte)(i % 251)).ToArray();
             string zipFile = Path.Combine(c.Dir, "flash.zip");

@@ -235,10 +235,10 @@ namespace norriNia
             }
 
             CommInterface.Send((byte)((_PagePtr >> 8) & 255), (byte)((_PagePtr) & 255));
-            CommInterface.Send(_FlashData, _PagePtr*256 ,256);
+            CommInterface.Send(_FlashData, _PagePtr*_PageSize.Value ,_PageSize.Value);
             byte CRC = 0;
-            for (int i = 0; i < 256; i++) {
-                CRC += _FlashData[_PagePtr * 256 + i];
+            for (int i = 0; i < _PageSize.Value; i++) {
+                CRC += _FlashData[_PagePtr * _PageSize.Value + i];
             }
             CommInterface.Send(CRC);
             return false;

@@ -28,7 +28,8 @@ namespace Controller
             { "user", "admin" }, { "pass", "admin" }, { "card", "card" },
             { "version", "1.0.0.0" }, { "appname", "Sterownik" }, { "compiledate", "2026-01-01 12:00:00" },
             { "versionpc", "1.0.0.0" }, { "versionwww", "1.0.0.0" }, { "privileges", "2" },
-            { "disksize", "1073741824" }, { "sensors", "45.5,21.5,-3.0,50.0,40.0,30.0,60.0,120.0" }
+            { "disksize", "1073741824" }, { "sensors", "45.5,21.5,-3.0,50.0,40.0,30.0,60.0,120.0" },
+            { "pagesize", "256" }
         };
         static Sterownik sterownik;
 
@@ -233,18 +234,19 @@ namespace Controller
 
         /// <summary>
         /// The bootloader's side of what cFlash.Tick drives: '>' and '<', its signature (Mega 128,
-        /// page 256, boot 2048, flash 131072, EEPROM 4096) and '*', the page count, then '!' for
-        /// each page (number, 256 bytes, their sum; '@' for a wrong sum) up to 0xFF 0xFF. Five
-        /// seconds without a byte end it, as does a wrong sum.
+        /// page pagesize (32 to 512, 256 unless set), boot 2048, flash 131072, EEPROM 4096) and
+        /// '*', the page count, then '!' for each page (number, pagesize bytes, their sum; '@' for
+        /// a wrong sum) up to 0xFF 0xFF. Five seconds without a byte end it, as does a wrong sum.
         /// </summary>
         static void Bootloader()
         {
+            int size = int.Parse(cfg["pagesize"]);
             Write((byte)'>');
             if (Next(5000) != '<') return;
-            Write(0x44, 0x54, 0x65, 0x70, 0x34, (byte)'*');
+            Write(0x44, (byte)(0x51 + Array.IndexOf(new[] { 32, 64, 128, 256, 0, 512 }, size)), 0x65, 0x70, 0x34, (byte)'*');
             int hi = Next(5000), lo = Next(5000);
             if (hi < 0 || lo < 0) return;
-            byte[] obraz = new byte[((hi << 8) | lo) * 256];
+            byte[] obraz = new byte[((hi << 8) | lo) * size];
             while (true)
             {
                 Write((byte)'!');
@@ -253,7 +255,7 @@ namespace Controller
                 if (hi < 0 || lo < 0) return;
                 if (hi == 0xFF && lo == 0xFF) break;
                 byte sum = 0;
-                byte[] page = new byte[256];
+                byte[] page = new byte[size];
                 for (int i = 0; i < page.Length; i++)
                 {
                     int b = Next(5000);
@@ -262,12 +264,12 @@ namespace Controller
                     sum += page[i];
                 }
                 int page_nr = (hi << 8) | lo;
-                if (Next(5000) != sum || (page_nr + 1) * 256 > obraz.Length)
+                if (Next(5000) != sum || (page_nr + 1) * size > obraz.Length)
                 {
                     Write((byte)'@');
                     return;
                 }
-                page.CopyTo(obraz, page_nr * 256);
+                page.CopyTo(obraz, page_nr * size);
                 // Each page is in the flash before its '!' goes out, as the device's would be.
                 File.WriteAllBytes(sterownik.CardFile("FLASH.BIN"), obraz);
             }
