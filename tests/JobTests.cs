@@ -283,7 +283,16 @@ public class JobTests
             events.Clear();
             fo.DeleteData("/www/up.bin");
             Ui.WaitFor(() => events.Contains("complete"), what: "the delete");
+            Assert.True(fo.LastStatus.Value);
             Assert.False(File.Exists(Path.Combine(c.Card, "www", "up.bin")));
+            // No controller on the port: the delete fails and says so.
+            System.Net.Sockets.TcpListener closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            Static.mainConfig.Connection.ETH_HTTPPort = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            fo.DeleteData("/www/up.bin");
+            Assert.False(fo.LastStatus.Value);
+            Static.mainConfig.Connection.ETH_HTTPPort = c.Ports["http"];
             fo.DeleteData("/www/up.bin");
             Ui.WaitFor(() => events.Contains("error"), what: "the missing file");
             Assert.Contains("404", fo.LastTextStatus);

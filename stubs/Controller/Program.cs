@@ -154,7 +154,7 @@ namespace Controller
                     else if (request[0] == "DELETE")
                     {
                         File.Delete(plik);
-                        Respond(s, "201 Created", "", new byte[0], keepAlive);
+                        Respond(s, "204 No Content", "", new byte[0], keepAlive);
                     }
                     else
                         Respond(s, "200 OK", "", File.ReadAllBytes(plik), keepAlive);

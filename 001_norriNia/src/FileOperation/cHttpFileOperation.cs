@@ -84,7 +84,7 @@ namespace norriNia.FileOperation
                 netStream.Close();
                 netStream.Dispose();
             }
-            if (tcpClient != null && tcpClient.Connected)
+            if (tcpClient != null)
             {
                 tcpClient.Close();
             }
@@ -110,9 +110,9 @@ namespace norriNia.FileOperation
             string s = Encoding.UTF8.GetString(pp.ToArray());
             LastTextStatus = s;
             
-            // Only 201 Created counts as success; any other status, including 200, and an empty
-            // reply after timeout raise OperationError.
-            if (s.StartsWith("HTTP/1.0 201") || s.StartsWith("HTTP/1.1 201"))
+            // Any 2xx status (201 Created for an upload, 200 or 204 for a delete) counts as success;
+            // any other status and an empty reply after timeout raise OperationError.
+            if (s.StartsWith("HTTP/1.0 2") || s.StartsWith("HTTP/1.1 2"))
             {
                 //OK              
                 LastStatus = true;
@@ -139,6 +139,7 @@ namespace norriNia.FileOperation
         {
             try
             {
+                LastStatus = null;
                 Connect();
                 string headerrr = "DELETE " + RemoteFile + " HTTP/1.1\r\n";
                 headerrr += "Authorization: Basic " + Static.mainConfig.Connection.ETHUserPassToBase64 + "\r\n";
@@ -154,6 +155,8 @@ namespace norriNia.FileOperation
             {
                 OperationErrorEventArgs oo = new OperationErrorEventArgs();
                 oo.exception = ex;
+                LastStatus = false;
+                LastTextStatus = ex.Message;
                 PostCallback(OperationError, oo);
             }
             finally
