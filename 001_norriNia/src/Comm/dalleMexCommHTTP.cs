@@ -85,7 +85,7 @@ namespace norriNia.Comm
                 netStream = null;
             }
 
-            if (tcpClient != null && tcpClient.Connected == true)
+            if (tcpClient != null)
             {
                 tcpClient.Close();
                 tcpClient = null;

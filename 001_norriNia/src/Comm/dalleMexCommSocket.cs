@@ -41,7 +41,7 @@ namespace norriNia.Comm
                 netStream.Dispose();
             }
 
-            if (tcpClient != null && tcpClient.Connected) {
+            if (tcpClient != null) {
                 tcpClient.Close();
             }
         }
