@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
 using norriNia;
@@ -147,6 +149,7 @@ public class JobTests
         fd.FileDownloadError += (s, a) => events.Add("error");
         fd.FileNotFoundError += (s, a) => events.Add("notfound");
         fd.DownloadInterrupted += (s, a) => events.Add("interrupted");
+        fd.TimeOutError += (s, a) => events.Add("timeout");
         return fd;
     }
 
@@ -172,6 +175,26 @@ public class JobTests
                 events.Clear();
                 Ui.Run(() => fd.Download("/www/none.bin"));
                 Ui.WaitFor(() => events.Contains("error"), what: "the missing file over HTTP");
+
+                // A controller that answers only after the ten seconds' wait: the download stays
+                // timed out.
+                TcpListener slow = new TcpListener(IPAddress.Loopback, 0);
+                slow.Start();
+                Static.mainConfig.Connection.ETH_HTTPPort = ((IPEndPoint)slow.LocalEndpoint).Port;
+                events.Clear();
+                Ui.Run(() => fd.Download(name));
+                using (TcpClient late = slow.AcceptTcpClient())
+                {
+                    Ui.WaitFor(() => events.Contains("timeout"), 15000, "the timeout");
+                    byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1\r\nConnection: close\r\n\r\nx");
+                    try { late.GetStream().Write(reply, 0, reply.Length); }
+                    catch (IOException) { }
+                    System.Threading.Thread.Sleep(1000);
+                }
+                slow.Stop();
+                Assert.Equal(cFileDownloader.eState.ErrorTimeOut, fd.Status);
+                Assert.DoesNotContain("complete", Ui.Run(() => events.ToArray()));
+                Static.mainConfig.Connection.ETH_HTTPPort = c.Ports["http"];
                 fd.Dispose();
             }
             finally
@@ -286,9 +309,9 @@ public class JobTests
             Assert.True(fo.LastStatus.Value);
             Assert.False(File.Exists(Path.Combine(c.Card, "www", "up.bin")));
             // No controller on the port: the delete fails and says so.
-            System.Net.Sockets.TcpListener closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
-            Static.mainConfig.Connection.ETH_HTTPPort = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            Static.mainConfig.Connection.ETH_HTTPPort = ((IPEndPoint)closed.LocalEndpoint).Port;
             closed.Stop();
             fo.DeleteData("/www/up.bin");
             Assert.False(fo.LastStatus.Value);

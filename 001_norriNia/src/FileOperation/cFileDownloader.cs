@@ -60,6 +60,10 @@ namespace norriNia.FileOperation
         private void SetTimeOut()
         {
             tm.Stop();
+            if (client.IsBusy)
+            {
+                client.CancelAsync();
+            }
             _Abort = true;
             _CurrentState = eState.ErrorTimeOut;
             PostCallback(TimeOutErrorEventHandler, EventArgs.Empty);
@@ -256,6 +260,11 @@ namespace norriNia.FileOperation
 
         void client_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
+            // A request cancelled by the timeout or Abort has already been reported.
+            if (e.Cancelled)
+            {
+                return;
+            }
             _StopDownload = DateTime.Now;
             tm.Stop();
             if (e.Error != null)
