@@ -21,7 +21,7 @@ namespace norriNia.FileOperation
         private bool _EnableCache = true;
 
         bool UseHttp = true;
-        private WebClient client = new WebClient();
+        private WebClient client;
         private eState _CurrentState = eState.Wait;
         public eState Status { get { return _CurrentState; } }
         private byte[] _data = new byte[] { };
@@ -234,6 +234,14 @@ namespace norriNia.FileOperation
             {
                 dallemex.Send(cCommand.GetCmd(eCommandName.Disk_GetFile, dt), false, IDT);
             }
+            else
+            {
+                // An empty file is complete as soon as its info has come.
+                tm.Stop();
+                _StopDownload = DateTime.Now;
+                _CurrentState = eState.Ok;
+                PostCallback(FileDownloadCompleteEventHandler, EventArgs.Empty);
+            }
         }
 
         private void DownloadUrl(string url)
@@ -325,6 +333,7 @@ namespace norriNia.FileOperation
                 this.FileName = FileName;
                 _StartDownload = DateTime.Now;
                 _Abort = false;
+                _CRC8 = null; // the previous file's CRC must not pick this file's cache
                 dallemex.SendNow(cCommand.GetCmd(eCommandName.Disk_GetFileInfo, new data_DiskFileName(FileName)), IDT);
                 if (_EnableCache)
                 {
