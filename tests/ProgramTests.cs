@@ -49,6 +49,8 @@ public class ProgramTests
         Assert.Equal(new byte[] { 0x3D, 1, 0, 0x20, 0, 1, 7, Sum(0x3D, 1, 0x20, 1, 7) }, added.BuildSendFrame().BuildSendData());
         cCommand clone = (cCommand)added.Clone();
         Assert.NotSame(added.SndData, clone.SndData);
+        Assert.Equal("Test", clone.Name);
+        Assert.Equal(2000, clone.TimeOut);
         Assert.Equal(added.BuildSendFrame().BuildSendData(), clone.BuildSendFrame().BuildSendData());
 
         byte[] raw = { 0x3D, 0, 0, 5, 0, 2, 0x44 };
@@ -134,7 +136,7 @@ public class ProgramTests
         info.FromData(new byte[] { 0x10, 0x27, 0, 0, 0x85, 0x5D, 0xCF, 0x73, 0x20 });
         Assert.Equal(10000, info.FileSize);
         Assert.Equal(new DateTime(2026, 12, 5, 14, 30, 30), info.FileDateTime);
-        Assert.Equal(new byte[] { 0, 2, 0, 0, 0, 1, 0x2F, 0x61, 0 }, new data_DiskFile { File = "/a", Index = 512, Length = 256 }.ToData());
+        Assert.Equal(new byte[] { 0, 2, 0, 0, 0, 1, 0x2F, 0x61, 0 }, ((IBaseData)new data_DiskFile { File = "/a", Index = 512, Length = 256 }.Clone()).ToData());
 
         byte[] status = new byte[76];
         status[1] = 0;
@@ -150,6 +152,7 @@ public class ProgramTests
         Assert.Equal(eTrybPracy.TrybReczny, st.TrybPracy);
         Assert.Equal(new DateTime(2026, 12, 5, 14, 30, 15), st.DateAndTime);
         Assert.Equal(new[] { eAlarmy.AL_TERMIK_CO, eAlarmy.AL_USZK_CZ_CO }, st.GetAlarmList());
+        Assert.Equal(st.ValueText, ((data_Status)st.Clone()).ValueText);
     }
 
     [Fact]

@@ -311,10 +311,10 @@ namespace norriNia.Command
 
         public object Clone()
         {
-            // Clone copies only the three command bytes, both data objects and Tag. Name, ID,
-            // TimeOut, Status, NAKError and the raw buffers fall back to their defaults, and it
-            // throws if SndData or RcvData is null.
-            return new cCommand(this.Cmd1, this.Cmd2, this.Cmd3) { SndData = (IBaseData)this.SndData.Clone(), RcvData = (IBaseData)this.RcvData.Clone(), Tag = this.Tag };
+            // Clone copies the three command bytes, both data objects, Name, TimeOut and Tag. ID,
+            // Status, NAKError and the raw buffers fall back to their defaults, and it throws if
+            // SndData or RcvData is null.
+            return new cCommand(this.Cmd1, this.Cmd2, this.Cmd3) { SndData = (IBaseData)this.SndData.Clone(), RcvData = (IBaseData)this.RcvData.Clone(), Name = this.Name, TimeOut = this.TimeOut, Tag = this.Tag };
         }
 
         private class cDefCommandList
