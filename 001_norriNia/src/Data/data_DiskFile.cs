@@ -52,7 +52,7 @@ namespace norriNia.Data
 
         public object Clone()
         {
-            return new data_DiskFile ();
+            return new data_DiskFile { File = File, Length = Length, Index = Index, data = data == null ? null : (byte[])data.Clone() };
         }
 
         #endregion

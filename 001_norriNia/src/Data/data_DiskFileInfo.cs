@@ -53,7 +53,7 @@ namespace norriNia.Data
 
         public object Clone()
         {
-            return new data_DiskFileInfo { FileSize = FileSize };
+            return new data_DiskFileInfo { FileSize = FileSize, FileAttribute = FileAttribute, FileDateTime = FileDateTime };
         }
 
         #endregion

@@ -233,7 +233,7 @@ namespace norriNia.Data
 
         public object Clone()
         {
-            return new data_Status();
+            return MemberwiseClone();
         }
         #endregion
     }
