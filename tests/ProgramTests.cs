@@ -283,6 +283,7 @@ public class ProgramTests
         Assert.Equal(new DateTime(2026, 12, 5, 0, 0, 30), co[1].Time);
         Assert.Equal(21.5, an.GetData(eArchiveAnalog.TEMP_ZadanaRegPodl)[0].Value);
         Assert.Empty(an.GetData(eArchiveAnalog.OBROTY_PODAJNIKA_NA_MIN));
+        Assert.Empty(new cArchiwumAnalog(Archive(cArchiveBase.eArchiveType.Analog, 0, 1, 28864)).GetData(eArchiveAnalog.TEMP_ZadanaRegPok));
         Assert.Contains("Nieobsługiwana wersja", Assert.Throws<Exception>(() => new cArchiwumAnalog(Archive(cArchiveBase.eArchiveType.Analog, 0, 5, 100))).Message);
         Assert.Throws<Exception>(() => new cArchiwumAnalog(Archive(cArchiveBase.eArchiveType.Analog, 0, 1, 100)));
         Assert.Throws<Exception>(() => new cArchiwumAnalog(Archive(cArchiveBase.eArchiveType.Alarms, 0, 1, 28864)));

@@ -29,7 +29,7 @@ namespace norriNia.FileOperation
         private void Parse()
         {
             list.Clear();
-            for (int i = 64; i < _data.Length; i += 7)
+            for (int i = 64; i + 6 < _data.Length; i += 7)
             {
                 eData data = new eData();
                 data.Time = (_datetime.AddDays((-_datetime.Day)) + Byte3ToData(_data, i));

@@ -35,7 +35,7 @@ namespace norriNia.FileOperation
             list.Clear();
 
 
-            for (int i = 0x40; i < _data.Length; i+=8) {
+            for (int i = 0x40; i + 7 < _data.Length; i+=8) {
                 eData d = new eData();
 
                 d.Time = _datetime.AddDays(-_datetime.Day) +  Byte3ToData(_data, i);

@@ -87,6 +87,11 @@ namespace norriNia.FileOperation
                     return new List<eData>();
                 }
             }
+            // Versions 0.1 and 0.2 keep 20 and 22 bytes a record, without the two set points.
+            if ((a == eArchiveAnalog.TEMP_ZadanaRegPok || a == eArchiveAnalog.TEMP_ZadanaRegPodl) && Delta < 24)
+            {
+                return new List<eData>();
+            }
             if (a == eArchiveAnalog.TEMP_ZadanaRegPok)
             {
                 pos = 20;
