@@ -43,7 +43,7 @@ namespace norriNia.Command
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (int)CIdAsLong;
         }
         public override bool Equals(object obj)
         {
@@ -51,10 +51,12 @@ namespace norriNia.Command
         }
         public static bool operator ==(CId cid1, CId cid2)
         {
+            if ((object)cid1 == null || (object)cid2 == null) return (object)cid1 == (object)cid2;
             return (cid1.Cmd1 == cid2.Cmd1) && (cid1.Cmd2 == cid2.Cmd2) && (cid1.Cmd3 == cid2.Cmd3);
         }
         public static bool operator !=(CId cid1, CId cid2)
         {
+            if ((object)cid1 == null || (object)cid2 == null) return (object)cid1 != (object)cid2;
             return (cid1.Cmd1 != cid2.Cmd1) || (cid1.Cmd2 != cid2.Cmd2) || (cid1.Cmd3 != cid2.Cmd3);
         }
 
