@@ -743,15 +743,18 @@ namespace norriNia
         #region IDisposable Members
 
         /// <summary>
-        /// Signals the loop to stop and waits up to 2 s for the thread to finish.
+        /// Signals the loop to stop, waits up to 2 s for the thread to finish, aborting it past
+        /// that, and closes the connection.
         /// </summary>
         public void Dispose()
         {
             thWork = false;
             if (thMain != null && thMain.IsAlive)
             { 
-                if(thMain.Join(2000)) thMain.Abort();
+                if(!thMain.Join(2000)) thMain.Abort();
             }
+            if (CommInterface != null)
+                Disconnect();
         }
 
         #endregion
