@@ -358,9 +358,14 @@ namespace norriNia
          
             if (BootSize != null) {
                 args.BootSize = BootSize.Value;
-
-                
             }
+            if (PageSize != null)
+                args.PageSize = PageSize.Value;
+            if (FlashSize != null)
+                args.FlashSize = FlashSize.Value;
+            if (EEpromSize != null)
+                args.EEpromSize = EEpromSize.Value;
+            args.FlashType = FlashType;
 
             _State = NewState;
 
@@ -453,7 +458,8 @@ namespace norriNia
                 string Link = "http://go.updates.example/link/" + NFF.Hash + "/" + Info;
 
                 cFlashFile FF = cFlash.DownloadFlashFile(Link);
-                FF.FileName = NFF.FileName;
+                if (FF != null)
+                    FF.FileName = NFF.FileName;
 
                 return FF;
             }
@@ -502,29 +508,32 @@ namespace norriNia
 
                 XMLD.Load(MS);
 
-                _FF = new cFlashFile();
+                // Filled here and published whole, so a caller that stops waiting never gets it half
+                // filled.
+                cFlashFile FF = new cFlashFile();
 
-                _FF.Data = new byte[0];
+                FF.Data = new byte[0];
 
-                _FF.FileName = XMLD.GetElementsByTagName("file")[0].InnerText;                
-                _FF.version = new Version(XMLD.GetElementsByTagName("version")[0].InnerText);
-                _FF.Name = XMLD.GetElementsByTagName("name")[0].InnerText;
-                _FF.Hash = XMLD.GetElementsByTagName("hash")[0].InnerText;
-                _FF.Date = DateTime.Parse(XMLD.GetElementsByTagName("date")[0].InnerText
+                FF.FileName = XMLD.GetElementsByTagName("file")[0].InnerText;                
+                FF.version = new Version(XMLD.GetElementsByTagName("version")[0].InnerText);
+                FF.Name = XMLD.GetElementsByTagName("name")[0].InnerText;
+                FF.Hash = XMLD.GetElementsByTagName("hash")[0].InnerText;
+                FF.Date = DateTime.Parse(XMLD.GetElementsByTagName("date")[0].InnerText
                     );
-                _FF.Description = HttpUtility.UrlDecode(XMLD.GetElementsByTagName("desc")[0].InnerText);
+                FF.Description = HttpUtility.UrlDecode(XMLD.GetElementsByTagName("desc")[0].InnerText);
                 
                 
 
                 try {
-                    _FF.versionPC = new Version(XMLD.GetElementsByTagName("versionPC")[0].InnerText);
+                    FF.versionPC = new Version(XMLD.GetElementsByTagName("versionPC")[0].InnerText);
                 }
                 catch {
-                    _FF.versionPC = new Version("0.0.0.0");
+                    FF.versionPC = new Version("0.0.0.0");
                 }
 
                 WC.Dispose();
 
+                _FF = FF;
                 _LastCheckNewVersion = DateTime.Now;
                 _Finish = true;
 
