@@ -84,6 +84,9 @@ namespace norriNia.Parametr
                                 ParamList[Index].Status = eParamStatus.Error;
                         }
                         PostCallback<EventArgs>(ParamChanged, EventArgs.Empty);
+                        // Nothing to send: no reply will finish the write, so it ends here.
+                        if (ParamList.Count == ParamList.CountByStatus(eParamStatus.Saved) + ParamList.CountByStatus(eParamStatus.Error))
+                            PostCallback<EventArgs>(OperationCompleted, EventArgs.Empty);
                     }
 
                 }
@@ -170,9 +173,10 @@ namespace norriNia.Parametr
         {
             cParamList.sInfo? info = null;
             BinaryFormatter bf = new BinaryFormatter { Binder = new ParamFileBinder() };
+            ZipInputStream s = null;
             try
             {
-                ZipInputStream s = new ZipInputStream(File.OpenRead(file));
+                s = new ZipInputStream(File.OpenRead(file));
                 s.Password = zipPassword;
                 ZipEntry theEntry;
                 while ((theEntry = s.GetNextEntry()) != null)
@@ -196,7 +200,11 @@ namespace norriNia.Parametr
                 s.Close();
                 s.Dispose();
             }
-            catch { }
+            catch
+            {
+                if (s != null)
+                    s.Close();
+            }
             return info;
 
         }
@@ -256,7 +264,8 @@ namespace norriNia.Parametr
         }
         public void LoadFromFile(String file)
         {
-            LoadFromStream(File.OpenRead(file));
+            using (FileStream fs = File.OpenRead(file))
+                LoadFromStream(fs);
         }
         public void SaveToFile(String file)
         {
