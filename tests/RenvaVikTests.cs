@@ -141,12 +141,22 @@ public class RenvaVikTests
                 Bitmap b = Shot(belka);
                 Assert.True(b.GetPixel(2, 15).B > 200 && b.GetPixel(2, 15).R < 50);
                 Assert.True(b.GetPixel(297, 15).R > 200);
+                Func<Color, bool> dark = c => c.R < 100 && c.B < 100;
+                Assert.Equal(0, Ink(b, new Rectangle(0, 0, 60, 30), dark));
+                belka.BG_HorAlign = StringAlignment.Near;
+                Assert.True(Ink(Shot(belka), new Rectangle(0, 0, 60, 30), dark) > 0);
             });
 
             Color lit = Ui.Run(() => Shot(dioda).GetPixel(25, 25));
             Ui.Run(() => dioda.DiodeState = false);
             Ui.WaitFor(() => Shot(dioda).GetPixel(25, 25).R < lit.R - 100, 3000, "the diode to fade");
             Assert.True(lit.R > 200 && lit.G < 80);
+            Ui.Run(() =>
+            {
+                // A change time of 10 ms is one the designer saves.
+                dioda.DiodeTime = 10;
+                Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(dioda)["DiodeTime"].ShouldSerializeValue(dioda));
+            });
 
             Ui.Run(() =>
             {

@@ -191,8 +191,8 @@ namespace RenvaVik.Controls
 			{	// WERSION HORIZONTAL
 				e.Graphics.TextRenderingHint=System.Drawing.Text.TextRenderingHint.AntiAlias;
 				StringFormat SF=new StringFormat();
-				SF.Alignment=_opcje._sa1;
-				SF.LineAlignment=_opcje._sa2;
+				SF.Alignment=_opcje._sa2;
+				SF.LineAlignment=_opcje._sa1;
 				e.Graphics.DrawString(_opcje.TXT,this.Font,new SolidBrush(this.ForeColor),new RectangleF(0,0,Dl,Wys),SF);
 
 				e.Graphics.Transform.RotateAt(45,new PointF(0,0));
