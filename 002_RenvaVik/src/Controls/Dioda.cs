@@ -104,11 +104,11 @@ namespace RenvaVik.Controls
 			PG.CenterPoint=new PointF(System.Convert.ToInt32((Width+_gruboscRamki)/3),System.Convert.ToInt32((Height+_gruboscRamki)/3));
 			PG.SurroundColors=new Color[]{bu};
 			e.Graphics.FillRectangle(PG,0,0,Width,Height);
-			Pen P=new Pen(new SolidBrush(this._kolorRamki),_gruboscRamki);
+			Pen P=new Pen(this._kolorRamki,_gruboscRamki);
 			e.Graphics.DrawEllipse(P,_gruboscRamki/2,_gruboscRamki/2,Width-(_gruboscRamki/2)*2-1,Height-(_gruboscRamki/2)*2-1);
 			PG.Dispose();
 			P.Dispose();
-			e.Dispose();
+			GP.Dispose();
 		}
 		public System.Drawing.Region TworzRegion()
 		{
@@ -177,7 +177,7 @@ namespace RenvaVik.Controls
 		[Category("Stany")]
 		[Browsable(true)]
 		[Description("Określa czas w ms zmiany stanu")]
-		[DefaultValue(10)] 
+		[DefaultValue(100)] 
 		public Int32 DiodeTime
 		{
 			get
