@@ -41,8 +41,11 @@ public class DatabaseTests
             using (MsSQL db = new MsSQL(address, Base, User, Password, "norriNia"))
             {
                 Assert.True(db.IsAlive());
+                string text;
+                Assert.True(db.IsAlive(out text) && db.IsAlive(out text), text);
                 db.ExecSQL("DROP TABLE IF EXISTS j24; CREATE TABLE j24 (id int, name varchar(20), value float8, big bigint, ok boolean, at timestamp)");
                 db.OpenDataBase();
+                Assert.True(db.IsAlive());
                 db.ExecSQL("INSERT INTO j24 VALUES (1, 'jeden', 1.5, 5000000000, true, '2026-12-05 14:30:15'), (2, NULL, 2.5, 1, false, NULL)");
                 DataTable t = null;
                 db.ExecSQL("SELECT * FROM j24 ORDER BY id", ref t);
@@ -64,6 +67,10 @@ public class DatabaseTests
                 Assert.False(db.ChangeDataBase("no_such_base"));
                 using (MsSQL clone = (MsSQL)db.Clone())
                     Assert.Equal("jeden", clone.ExecSQLScalar("SELECT name FROM j24 WHERE id = 1"));
+                using (MsSQL fromString = new MsSQL(db.GetConnectionString()))
+                using (MsSQL clone = (MsSQL)fromString.Clone())
+                    Assert.Equal(2, clone.ExecSQLScalar("SELECT count(*) FROM j24"));
+                Assert.Equal(2, db.ExecSQLScalar("SELECT count(*) FROM j24"));
             }
             Assert.False(new MsSQL(address, Base, User, "zle").IsAlive());
         }

@@ -83,8 +83,12 @@ namespace RenvaVik.Base
 		{
 			try
 			{
-				con.Open();
-				con.Close();
+				// A connection already open, as after OpenDataBase, is left as it is.
+				if (con.State != ConnectionState.Open)
+				{
+					con.Open();
+					con.Close();
+				}
 				return true;
 			}
 			catch
@@ -96,7 +100,11 @@ namespace RenvaVik.Base
 		{
 			try
 			{
-				con.Open();
+				if (con.State != ConnectionState.Open)
+				{
+					con.Open();
+					con.Close();
+				}
 				ErrorText = "Połączenie nawiązane.";
 				return true;
 			}
@@ -163,17 +171,20 @@ namespace RenvaVik.Base
 		public bool ChangeDataBase(string DataBase)
 		{
 			// jeœli wszystko posz³o jak nale¿y
-			string C=con.ConnectionString;
+			// The string is kept as set: once the connection has opened, ConnectionString no longer
+			// holds the password, so restoring from it would leave a connection that cannot open.
+			string C=SqlConStr;
 			try
 			{
 				con.Close();
-				con.ConnectionString ="packet size=4096;user id="+sUser+";data source="+sServer+";password="+sPassword+";persist security info=False;initial catalog="+DataBase;
+				con.ConnectionString = SqlConStr ="packet size=4096;user id="+sUser+";data source="+sServer+";password="+sPassword+";persist security info=False;initial catalog="+DataBase;
 				con.Open();
+				sDataBase = DataBase;
 				return true;
 			}
 			catch
 			{
-				con.ConnectionString=C;
+				con.ConnectionString = SqlConStr = C;
 				return false;
 			}
 		}
@@ -188,7 +199,11 @@ namespace RenvaVik.Base
 			if (con.State!=ConnectionState.Open)
 				con.Open();
 			SqlCommand com = new SqlCommand(SQL,con);
-			return(com.ExecuteScalar());
+			object ret = com.ExecuteScalar();
+			com.Dispose();
+			if (isOpen==false)
+				con.Close();
+			return ret;
 		}
 
 		public void ExecSQL(string SQL, ref DataTable tabela)
@@ -290,7 +305,8 @@ namespace RenvaVik.Base
 		}
 		public object Clone()
 		{
-			MsSQL ret = new MsSQL(this.sServer,this.sDataBase,this.sUser,this.sPassword,this.sApplicationName);
+			// One made from a connection string has no server, database or user: it is cloned from the string.
+			MsSQL ret = sServer == null ? new MsSQL(SqlConStr) : new MsSQL(this.sServer,this.sDataBase,this.sUser,this.sPassword,this.sApplicationName);
 			return ret;
 		}
 
