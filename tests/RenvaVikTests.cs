@@ -44,6 +44,8 @@ public class RenvaVikTests
             Assert.Contains("serwer", Encoding.UTF8.GetString(ms.ToArray()));
             Assert.Equal("serwer", new XmlConfig(ms).GetValue("db", "host", ""));
             Assert.Throws<IOException>(() => new XmlConfig(new MemoryStream(new byte[0], false)).SetValue("db", "host", "x"));
+            // A settings file that cannot be written, here a folder's name: SetValue says so.
+            Assert.Throws<UnauthorizedAccessException>(() => new XmlConfig(dir).SetValue("db", "host", "x"));
         }
         finally
         {

@@ -78,10 +78,10 @@ namespace RenvaVik.Xml
         protected void SetValue(string section, string key, Object data)
         {
             if (section == null)
-                new ArgumentNullException("section");
+                throw new ArgumentNullException("section");
 
             if (key == null)
-                new ArgumentNullException("key");
+                throw new ArgumentNullException("key");
 
             // An empty text deletes the key instead of storing an empty value.
             if (data.ToString() == string.Empty)
@@ -94,7 +94,8 @@ namespace RenvaVik.Xml
             key = key.Trim();
             string value = data.ToString();
 
-            // XML and IO errors reach the caller; any other failure is ignored without a report.
+            // XML, IO and access errors reach the caller; any other failure is ignored without a
+            // report.
             try
             {
                 CreateXmlDocument();
@@ -138,6 +139,7 @@ namespace RenvaVik.Xml
             }
             catch (XmlException x) { throw x; }
             catch (IOException x) { throw x; }
+            catch (UnauthorizedAccessException x) { throw x; }
             catch { }
         }
 
@@ -169,8 +171,10 @@ namespace RenvaVik.Xml
                 dokument_xml.Load(plik_xml);
             else
             {
-                // Reading always starts at the beginning, whatever the stream position.
-                xml_stream.Seek(0, SeekOrigin.Begin);
+                // Reading starts at the beginning, whatever the stream position; a stream that
+                // cannot seek is read from where it stands.
+                if (xml_stream.CanSeek)
+                    xml_stream.Seek(0, SeekOrigin.Begin);
                 dokument_xml.Load(xml_stream);
             }
         }
@@ -179,9 +183,9 @@ namespace RenvaVik.Xml
         protected object GetData(string section, string key)
         {
             if (section == null)
-                new ArgumentNullException("section");
+                throw new ArgumentNullException("section");
             if (key == null)
-                new ArgumentNullException("key");
+                throw new ArgumentNullException("key");
 
             section = section.Trim();
             key = key.Trim();
@@ -214,10 +218,10 @@ namespace RenvaVik.Xml
         public void DeleteValueKey(string section, string key)
         {
             if (section == null)
-                new ArgumentNullException("section");
+                throw new ArgumentNullException("section");
 
             if (key == null)
-                new ArgumentNullException("key");
+                throw new ArgumentNullException("key");
 
             section = section.Trim();
             key = key.Trim();
@@ -236,6 +240,9 @@ namespace RenvaVik.Xml
 
                 WriteXML();
             }
+            catch (XmlException x) { throw x; }
+            catch (IOException x) { throw x; }
+            catch (UnauthorizedAccessException x) { throw x; }
             catch { }
         }
 
@@ -247,7 +254,7 @@ namespace RenvaVik.Xml
         public void DeleteSection(string section)
         {
             if (section == null)
-                new ArgumentNullException("section");
+                throw new ArgumentNullException("section");
 
             section = section.Trim();
             string umiejscowienie = SciezkaSekcji(section);
@@ -265,6 +272,9 @@ namespace RenvaVik.Xml
 
                 WriteXML();
             }
+            catch (XmlException x) { throw x; }
+            catch (IOException x) { throw x; }
+            catch (UnauthorizedAccessException x) { throw x; }
             catch { }
         }
 
@@ -282,7 +292,7 @@ namespace RenvaVik.Xml
             if (plik_xml != string.Empty && File.Exists(plik_xml) == false)
                 new_xml_file = true;
 
-            if (plik_xml == string.Empty && xml_stream != null && xml_stream.Length == 0)
+            if (plik_xml == string.Empty && xml_stream != null && xml_stream.CanSeek && xml_stream.Length == 0)
                 new_xml_file = true;
 
             if (new_xml_file == true)
