@@ -52,6 +52,7 @@ namespace RenvaVik.DialogForms
 			private bool Stan;
 			public bool Pokaz()
 			{
+				Stan=false;
 				this.ShowDialog();
 				return Stan;
 			}
