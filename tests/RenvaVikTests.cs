@@ -194,7 +194,7 @@ public class RenvaVikTests
                 list.AutoWidthColumn = 1;
                 int first = list.Columns[0].Width, last = list.Columns[2].Width;
                 Assert.True(first > 100);
-                Assert.Equal(400 - first - last - list.Controls.OfType<VScrollBar>().Single().Width - 5, list.Columns[1].Width);
+                Assert.Equal(400 - first - last - 5, list.Columns[1].Width);
                 Assert.Equal(0, Ink(Shot(list), new Rectangle(100, 80, 200, 60), grey));
             });
         }

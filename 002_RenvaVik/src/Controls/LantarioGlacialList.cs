@@ -131,9 +131,9 @@ namespace RenvaVik.Controls
                 if (ColumnAuto >= 0)
                 {
                     // Example: a 400-pixel control, other columns at 100 and 120, and a 17-pixel
-                    // scrollbar leave 400 - 220 - 17 - 5 = 158 pixels. The result is never below
-                    // 50, even when that makes the columns wider than the control.
-                    szerokosc_zajeta = this.Width - szerokosc_zajeta - vPanelScrollBar.Width - 5;
+                    // scrollbar, when it shows, leave 400 - 220 - 17 - 5 = 158 pixels. The result
+                    // is never below 50, even when that makes the columns wider than the control.
+                    szerokosc_zajeta = this.Width - szerokosc_zajeta - (vPanelScrollBar.Visible ? vPanelScrollBar.Width : 0) - 5;
                     if (szerokosc_zajeta < 50)
                         szerokosc_zajeta = 50;
 
