@@ -1,6 +1,6 @@
 /*
  * Stand-in for the boiler controller ("sterownik"), a device that these machines lack, written
- * from what 001_norriNia sends and reads. It answers the controller's frames on three lines:
+ * from what norriNia sends and reads. It answers the controller's frames on three lines:
  *   http=PORT    HTTP on 127.0.0.1 with Basic authorization: GET /?com=<hex frame> answers the
  *                reply frame as [b,b,...]; GET, PUT and DELETE of a path serve, store and remove
  *                that file of the card.

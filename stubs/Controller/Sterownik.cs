@@ -2,7 +2,7 @@
  * The state of the controller's stand-in and its answers to frames. It keeps a value for every
  * standard parameter, its own clock and its memory card (one folder), and answers each command
  * from that state: a reply frame ('=') or a NAK frame ('!') with one error code.
- * The parameter codes and their data types come from 001_norriNia's command catalogue, so a
+ * The parameter codes and their data types come from norriNia's command catalogue, so a
  * parameter starts as the data of a new value of its type and a write that its type refuses is
  * answered with ERR_WRONG_DATA.
  */
