@@ -62,9 +62,9 @@ namespace norriNia.FileOperation
             System.Threading.WaitHandle wh = ar.AsyncWaitHandle;
             // The connect attempt gets one second; after that the client is closed and an
             // exception is thrown.
-            bool bbb = wh.WaitOne(1000, true);
+            bool connected = wh.WaitOne(1000, true);
             
-            if (!bbb)
+            if (!connected)
             {
                 tcpClient.Close();
                 tcpClient = null;
@@ -102,12 +102,12 @@ namespace norriNia.FileOperation
             {
                 System.Threading.Thread.Sleep(10);
             }
-            List<byte> pp = new List<byte>();
+            List<byte> response = new List<byte>();
             while (netStream.DataAvailable)
             {
-                pp.Add((byte)netStream.ReadByte());
+                response.Add((byte)netStream.ReadByte());
             }
-            string s = Encoding.UTF8.GetString(pp.ToArray());
+            string s = Encoding.UTF8.GetString(response.ToArray());
             LastTextStatus = s;
             
             // Any 2xx status (201 Created for an upload, 200 or 204 for a delete) counts as success;
@@ -116,17 +116,17 @@ namespace norriNia.FileOperation
             {
                 //OK              
                 LastStatus = true;
-                OperationCompleteEventArgs pp2 = new OperationCompleteEventArgs();
-                pp2.Response = s;
-                PostCallback(OperationComplete, pp2);
+                OperationCompleteEventArgs completeArgs = new OperationCompleteEventArgs();
+                completeArgs.Response = s;
+                PostCallback(OperationComplete, completeArgs);
             }
             else
             {
                 //ERROR
                 LastStatus = false;
-                OperationErrorEventArgs oo = new OperationErrorEventArgs();
-                oo.exception = new Exception(s);
-                PostCallback(OperationError, oo);
+                OperationErrorEventArgs errorArgs = new OperationErrorEventArgs();
+                errorArgs.exception = new Exception(s);
+                PostCallback(OperationError, errorArgs);
             }
         }
 
@@ -141,23 +141,23 @@ namespace norriNia.FileOperation
             {
                 LastStatus = null;
                 Connect();
-                string headerrr = "DELETE " + RemoteFile + " HTTP/1.1\r\n";
-                headerrr += "Authorization: Basic " + Static.mainConfig.Connection.ETHUserPassToBase64 + "\r\n";
-                headerrr += "Connection: close\r\n";
-                headerrr += "\r\n"; //content is complette
+                string header = "DELETE " + RemoteFile + " HTTP/1.1\r\n";
+                header += "Authorization: Basic " + Static.mainConfig.Connection.ETHUserPassToBase64 + "\r\n";
+                header += "Connection: close\r\n";
+                header += "\r\n"; //content is complette
 
 
-                byte[] dataToSendFirst = Encoding.UTF8.GetBytes(headerrr);
+                byte[] dataToSendFirst = Encoding.UTF8.GetBytes(header);
                 netStream.Write(dataToSendFirst, 0, dataToSendFirst.Length);
                 WaitForResponse();
             }
             catch (System.Exception ex)
             {
-                OperationErrorEventArgs oo = new OperationErrorEventArgs();
-                oo.exception = ex;
+                OperationErrorEventArgs errorArgs = new OperationErrorEventArgs();
+                errorArgs.exception = ex;
                 LastStatus = false;
                 LastTextStatus = ex.Message;
-                PostCallback(OperationError, oo);
+                PostCallback(OperationError, errorArgs);
             }
             finally
             {
@@ -184,13 +184,13 @@ namespace norriNia.FileOperation
                 // Disables Nagle so each 512-byte chunk is sent at once.
                 tcpClient.NoDelay = true;
                 
-                string headerrr = "PUT " + data.RemoteFile + " HTTP/1.1\r\n";
-                headerrr += "Authorization: Basic " + Static.mainConfig.Connection.ETHUserPassToBase64 + "\r\n";
-                headerrr += "Content-length: " + data.Data.Length.ToString() + "\r\n";
-                headerrr += "Connection: close\r\n";
-                headerrr += "\r\n"; //content is complette
+                string header = "PUT " + data.RemoteFile + " HTTP/1.1\r\n";
+                header += "Authorization: Basic " + Static.mainConfig.Connection.ETHUserPassToBase64 + "\r\n";
+                header += "Content-length: " + data.Data.Length.ToString() + "\r\n";
+                header += "Connection: close\r\n";
+                header += "\r\n"; //content is complette
 
-                byte[] tmp = Encoding.UTF8.GetBytes(headerrr);
+                byte[] tmp = Encoding.UTF8.GetBytes(header);
                 // The header and body go into one buffer, so progress and PercentComplette count
                 // header bytes as well.
                 byte[] dataToSend = new byte[tmp.Length + data.Data.Length];
@@ -229,11 +229,11 @@ namespace norriNia.FileOperation
             }
             catch (System.Exception ex)
             {
-                OperationErrorEventArgs oo = new OperationErrorEventArgs();
-                oo.exception = ex;
+                OperationErrorEventArgs errorArgs = new OperationErrorEventArgs();
+                errorArgs.exception = ex;
                 LastStatus = false;
                 LastTextStatus = ex.Message;
-                PostCallback(OperationError, oo);
+                PostCallback(OperationError, errorArgs);
             }
             finally
             {
