@@ -49,7 +49,7 @@ namespace norriNia.Data
                 return false;
             if (Test.Length > 10)
                 return false;
-            if (Test.IndexOf((char)':') >= 0)
+            if (Test.IndexOf(':') >= 0)
                 return false;
             for (int i = 0; i < Test.Length; i++)
             {
@@ -80,10 +80,10 @@ namespace norriNia.Data
         {
             try
             {
-                string bases64 = Encoding.ASCII.GetString(Data);
-                bases64 = bases64.Substring(0, bases64.IndexOf('\0'));
-                string oot = RenvaVik.Functions.Crypt.base64Decode(bases64);
-                string[] spl = oot.Split(new char[] { ':' });
+                string base64 = Encoding.ASCII.GetString(Data);
+                base64 = base64.Substring(0, base64.IndexOf('\0'));
+                string decoded = RenvaVik.Functions.Crypt.base64Decode(base64);
+                string[] spl = decoded.Split(new char[] { ':' });
                 Login = spl[0];
                 Haslo = spl[1];
             }
