@@ -72,8 +72,8 @@ namespace norriNia.Data
         {
             return new List<byte>
                            {
-                               BitConverter.GetBytes((Int16)Value)[0],
-                               BitConverter.GetBytes((Int16)Value)[1]
+                               BitConverter.GetBytes(Value)[0],
+                               BitConverter.GetBytes(Value)[1]
                            }.ToArray();
         }
 

@@ -75,7 +75,7 @@ namespace norriNia.Data
             List<eAlarmy> list = new List<eAlarmy>();
             for (int i = 0; i < 32; i++)
             {
-                if (((_AlarmBit & 0x1 << (int)i) != 0))
+                if (((_AlarmBit & 0x1 << i) != 0))
                 {
                     list.Add((eAlarmy)i);
                 }
