@@ -425,16 +425,16 @@ namespace norriNia.Command
                 //#################################################################################################
                 //Komendy systemowe
 
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x00), typeof(data_Empty), typeof(data_Empty), "Reset sterownika - bez odpowiedzi"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x01), typeof(data_Empty), typeof(data_Empty), "Reset sterownika"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x02), typeof(data_Empty), typeof(data_P_string), "Wersja softu"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x03), typeof(data_Empty), typeof(data_P_string), "Nazwa aplikacji"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x04), typeof(data_Empty), typeof(data_P_string), "Data i czas kompilacji"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x05), typeof(data_Empty), typeof(data_P_TimeDate), "Odczyt daty i czasu ze sterownika"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x06), typeof(data_P_TimeDate), typeof(data_Empty), "Zapis daty i czasu do sterownika"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x07), typeof(data_Empty), typeof(data_Empty), 5000, "Powrót do ustawień serwisowych"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x08), typeof(data_Empty), typeof(data_Empty), 5000, "Zapis ustawień serwisowych"));
-                list.Add(new cDefCMD(new CId(0x05, 0x00, 0x09), typeof(data_Empty), typeof(data_Empty), "Kasowanie alarmu"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_RESET_NOACK), typeof(data_Empty), typeof(data_Empty), "Reset sterownika - bez odpowiedzi"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_RESET), typeof(data_Empty), typeof(data_Empty), "Reset sterownika"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_VERSION), typeof(data_Empty), typeof(data_P_string), "Wersja softu"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_APP_NAME), typeof(data_Empty), typeof(data_P_string), "Nazwa aplikacji"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_COMPILE_DATE), typeof(data_Empty), typeof(data_P_string), "Data i czas kompilacji"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_GET_DATE), typeof(data_Empty), typeof(data_P_TimeDate), "Odczyt daty i czasu ze sterownika"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_SET_DATE), typeof(data_P_TimeDate), typeof(data_Empty), "Zapis daty i czasu do sterownika"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_READ_SERWIS_PARAM), typeof(data_Empty), typeof(data_Empty), 5000, "Powrót do ustawień serwisowych"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_SAVE_SERWIS_PARAM), typeof(data_Empty), typeof(data_Empty), 5000, "Zapis ustawień serwisowych"));
+                list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_ACK_ALARM), typeof(data_Empty), typeof(data_Empty), "Kasowanie alarmu"));
                 list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_VERSION_PC), typeof(data_Empty), typeof(data_P_string), "Minimalna wersja PC"));
                 list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_CFG_VERSION_WWW), typeof(data_Empty), typeof(data_P_string), "Minimalna wersja WWW"));
                 list.Add(new cDefCMD(CId.FromCmdName(eCommandName.CMD_SET_DMUCHAWA_ONOFF), typeof(data_P_bool), typeof(data_Empty), "Ustawienie stanu dmuchawy w trybie ręcznym"));
