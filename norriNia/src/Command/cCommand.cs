@@ -478,14 +478,14 @@ namespace norriNia.Command
                 // byte and differ only in the first: 1 read, 2 write, 3 service read, 4 service
                 // write. For example Cmd 0x11 gives (1,0,0x11) … (4,0,0x11), all named with the
                 // same text after the prefix.
-                string[] a = new string[] { "Odczyt", "Zapis", "Odczyt serwis", "Zapis serwis" };
+                string[] prefix = new string[] { "Odczyt", "Zapis", "Odczyt serwis", "Zapis serwis" };
                 // Read variants send empty data and expect the parameter type back; write variants
                 // below do the reverse, so a write command must be given data of exactly this
                 // type.
-                list.Add(new cDefCMD(new CId(1, 0, Cmd), typeof(data_Empty), Data, a[0] + ": " + Nazwa));
-                list.Add(new cDefCMD(new CId(2, 0, Cmd), Data, typeof(data_Empty), a[1] + ": " + Nazwa));
-                list.Add(new cDefCMD(new CId(3, 0, Cmd), typeof(data_Empty), Data, a[2] + ": " + Nazwa));
-                list.Add(new cDefCMD(new CId(4, 0, Cmd), Data, typeof(data_Empty), a[3] + ": " + Nazwa));
+                list.Add(new cDefCMD(new CId(1, 0, Cmd), typeof(data_Empty), Data, prefix[0] + ": " + Nazwa));
+                list.Add(new cDefCMD(new CId(2, 0, Cmd), Data, typeof(data_Empty), prefix[1] + ": " + Nazwa));
+                list.Add(new cDefCMD(new CId(3, 0, Cmd), typeof(data_Empty), Data, prefix[2] + ": " + Nazwa));
+                list.Add(new cDefCMD(new CId(4, 0, Cmd), Data, typeof(data_Empty), prefix[3] + ": " + Nazwa));
             }
 
             public cCommand GetCMD(CId cid)
