@@ -10,7 +10,7 @@ namespace norriNia.Command
         private List<cCommand> _list = new List<cCommand>();
         private System.Threading.SynchronizationContext syncContext;
         String IDT = "";
-        private int C = 0;
+        private int CompletedCount = 0;
         private Double cTimeOut = 30000;
         private System.Timers.Timer tmTimeOut;
         public cCommandPack(dalleMex dallemex)
@@ -46,8 +46,8 @@ namespace norriNia.Command
             {
                 PostCallback(CommandErrorEventHandler, EventArgs.Empty);
             }
-            C++;
-            if (C == _list.Count)
+            CompletedCount++;
+            if (CompletedCount == _list.Count)
             {
                 tmTimeOut.Stop();          
                 PostCallback(CommandCompleteEventHandler, EventArgs.Empty);
@@ -95,7 +95,7 @@ namespace norriNia.Command
         public void Send()
         {
             tmTimeOut.Start();
-            C = 0;
+            CompletedCount = 0;
             for (int i = 0; i < _list.Count; i++)
             {
                 dallemex.SendNow(_list[i],IDT);
