@@ -85,9 +85,6 @@ namespace norriNia.CFG
 					WebClient wc = new WebClient();
 					var in_XmlData = wc.DownloadData("http://go.updates.example/link/" + Static.mainConfig.Main.UpdateWWWXml + "/Updater");
 
-					Encoding czcionka = Encoding.Default;
-					var s_XmlData = czcionka.GetString(in_XmlData);
-
 					System.IO.MemoryStream in_Memory = new System.IO.MemoryStream(in_XmlData);
 					System.Xml.XmlDocument xml = new System.Xml.XmlDocument();
 					xml.Load(in_Memory);
@@ -138,21 +135,21 @@ namespace norriNia.CFG
 
 					mems.Position = 0;
 
-						int t = 0;
+						int attempt = 0;
 					do
 					{
-						t++;
-						Log(eLogType.Info, "Wgrywanie pliku: " + theEntry.Name + ", Próba: " + t.ToString() + "/" + 3);
+						attempt++;
+						Log(eLogType.Info, "Wgrywanie pliku: " + theEntry.Name + ", Próba: " + attempt.ToString() + "/" + 3);
 						fo.UploadData(theEntry.Name, mems.ToArray(), true);
 						if (fo.LastStatus.Value == false)
 							Log(eLogType.Warring, "Błąd podczas wgrywania pliku.");
-					} while (t < 3 && (fo.LastStatus.HasValue && fo.LastStatus.Value == false));
+					} while (attempt < 3 && (fo.LastStatus.HasValue && fo.LastStatus.Value == false));
 
-					if (t >= 3 && fo.LastStatus.HasValue && fo.LastStatus.Value == false)
+					if (attempt >= 3 && fo.LastStatus.HasValue && fo.LastStatus.Value == false)
 					{
-						string s1 = "Nieudana próba wgrania pliku: " + theEntry.Name + " po " + 3.ToString() + " próbach. Operacja przerwana.";
-						Log(eLogType.Error, s1);
-						throw new Exception(s1);
+						string message = "Nieudana próba wgrania pliku: " + theEntry.Name + " po " + 3.ToString() + " próbach. Operacja przerwana.";
+						Log(eLogType.Error, message);
+						throw new Exception(message);
 					}
 
 					StepC = (int)s.Position;
@@ -167,10 +164,10 @@ namespace norriNia.CFG
 			}
 			catch (Exception e)
 			{
-				LogEventArgs ee = new LogEventArgs();
-				ee.Text = e.ToString();
-				ee.Type = eLogType.Error;
-				PostCallback(OperationError, ee);
+				LogEventArgs errorArgs = new LogEventArgs();
+				errorArgs.Text = e.ToString();
+				errorArgs.Type = eLogType.Error;
+				PostCallback(OperationError, errorArgs);
 			}
 		}
 
@@ -193,15 +190,15 @@ namespace norriNia.CFG
 			{
 				if (StepAll != 0)
 				{
-					int i1 = (int)((double)StepC / (double)StepAll * 100f);
+					int percent = (int)((double)StepC / (double)StepAll * 100f);
 
-					if (i1 < 0)
+					if (percent < 0)
 						return 0;
 
-					if (i1 > 100)
+					if (percent > 100)
 						return 100;
 
-					return i1;
+					return percent;
 				}
 				else
 					return 0;
