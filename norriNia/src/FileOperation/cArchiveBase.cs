@@ -57,10 +57,10 @@ namespace norriNia.FileOperation
         /// </summary>
         protected TimeSpan Byte3ToData(byte[] data, int index)
         {
-            long pp = ((long)data[index + 2] << 16) | ((long)data[index + 1] << 8) | ((long)data[index + 0]);
+            long packed = ((long)data[index + 2] << 16) | ((long)data[index + 1] << 8) | ((long)data[index + 0]);
             //XXHHHHHMMMMMMSSSSSS
 
-            return new TimeSpan((int)((pp >> 17) & 0b11111), (int)((pp >> 12) & 0b11111), (int)((pp >> 6) & 0b111111), (int)((pp >> 0) & 0b111111));
+            return new TimeSpan((int)((packed >> 17) & 0b11111), (int)((packed >> 12) & 0b11111), (int)((packed >> 6) & 0b111111), (int)((packed >> 0) & 0b111111));
         }
     }
 
