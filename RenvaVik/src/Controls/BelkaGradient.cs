@@ -40,8 +40,8 @@ namespace RenvaVik.Controls
 			_opcje._kolor1=Color.FromArgb(166,202,240);
 			_opcje._kolor2=Color.FromArgb(255,255,255);
 			_opcje.TXT=this.Name.ToString();
-			_opcje._sa1=StringAlignment.Center;
-			_opcje._sa2=StringAlignment.Center;
+			_opcje._VertAlign=StringAlignment.Center;
+			_opcje._HorAlign=StringAlignment.Center;
 			_opcje._Gradient=LinearGradientMode.Horizontal;
 			_opcje._Pionowy=false;
 
@@ -86,17 +86,17 @@ namespace RenvaVik.Controls
 		public StringAlignment BG_VertAlign
 		{
 			get
-			{return _opcje._sa1;}
+			{return _opcje._VertAlign;}
 			set
-			{_opcje._sa1=value;
+			{_opcje._VertAlign=value;
 				Refresh();}
 		}
 		public StringAlignment BG_HorAlign
 		{
 			get
-			{return _opcje._sa2;}
+			{return _opcje._HorAlign;}
 			set
-			{_opcje._sa2=value;
+			{_opcje._HorAlign=value;
 				Refresh();}
 		}
 
@@ -146,8 +146,8 @@ namespace RenvaVik.Controls
 			public Color _kolor1;
 			public Color _kolor2;
 			public string TXT;
-			public StringAlignment _sa1;
-			public StringAlignment _sa2;
+			public StringAlignment _VertAlign;
+			public StringAlignment _HorAlign;
 			public bool _Pionowy;
 			public LinearGradientMode _Gradient;
 		}
@@ -173,13 +173,13 @@ namespace RenvaVik.Controls
 				int Tx=0;
 				int Ty=0;
 				// uzgodnienie Tekstu
-				if (_opcje._sa1==StringAlignment.Near) Ty=this.Height;
-				if (_opcje._sa1==StringAlignment.Center) Ty=System.Convert.ToInt32(this.Height/2+Dlugosc/2);
-				if (_opcje._sa1==StringAlignment.Far) Ty=Dlugosc;
+				if (_opcje._VertAlign==StringAlignment.Near) Ty=this.Height;
+				if (_opcje._VertAlign==StringAlignment.Center) Ty=System.Convert.ToInt32(this.Height/2+Dlugosc/2);
+				if (_opcje._VertAlign==StringAlignment.Far) Ty=Dlugosc;
 
-				if (_opcje._sa2==StringAlignment.Near) Tx=0;
-				if (_opcje._sa2==StringAlignment.Center) Tx=System.Convert.ToInt32(this.Width/2-Wysokosc/2);
-				if (_opcje._sa2==StringAlignment.Far) Tx=this.Width-Wysokosc;
+				if (_opcje._HorAlign==StringAlignment.Near) Tx=0;
+				if (_opcje._HorAlign==StringAlignment.Center) Tx=System.Convert.ToInt32(this.Width/2-Wysokosc/2);
+				if (_opcje._HorAlign==StringAlignment.Far) Tx=this.Width-Wysokosc;
 
 				M.Translate(Tx,Ty);
 				M.RotateAt(-90,new Point(0,0));
@@ -191,8 +191,8 @@ namespace RenvaVik.Controls
 			{	// WERSION HORIZONTAL
 				e.Graphics.TextRenderingHint=System.Drawing.Text.TextRenderingHint.AntiAlias;
 				StringFormat SF=new StringFormat();
-				SF.Alignment=_opcje._sa2;
-				SF.LineAlignment=_opcje._sa1;
+				SF.Alignment=_opcje._HorAlign;
+				SF.LineAlignment=_opcje._VertAlign;
 				e.Graphics.DrawString(_opcje.TXT,this.Font,new SolidBrush(this.ForeColor),new RectangleF(0,0,Dl,Wys),SF);
 
 				e.Graphics.Transform.RotateAt(45,new PointF(0,0));
