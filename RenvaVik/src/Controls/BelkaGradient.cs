@@ -39,7 +39,7 @@ namespace RenvaVik.Controls
 		
 			_opcje._kolor1=Color.FromArgb(166,202,240);
 			_opcje._kolor2=Color.FromArgb(255,255,255);
-			_opcje.TXT=this.Name.ToString();
+			_opcje.TXT=this.Name;
 			_opcje._VertAlign=StringAlignment.Center;
 			_opcje._HorAlign=StringAlignment.Center;
 			_opcje._Gradient=LinearGradientMode.Horizontal;
@@ -174,11 +174,11 @@ namespace RenvaVik.Controls
 				int Ty=0;
 				// uzgodnienie Tekstu
 				if (_opcje._VertAlign==StringAlignment.Near) Ty=this.Height;
-				if (_opcje._VertAlign==StringAlignment.Center) Ty=System.Convert.ToInt32(this.Height/2+Dlugosc/2);
+				if (_opcje._VertAlign==StringAlignment.Center) Ty=this.Height/2+Dlugosc/2;
 				if (_opcje._VertAlign==StringAlignment.Far) Ty=Dlugosc;
 
 				if (_opcje._HorAlign==StringAlignment.Near) Tx=0;
-				if (_opcje._HorAlign==StringAlignment.Center) Tx=System.Convert.ToInt32(this.Width/2-Wysokosc/2);
+				if (_opcje._HorAlign==StringAlignment.Center) Tx=this.Width/2-Wysokosc/2;
 				if (_opcje._HorAlign==StringAlignment.Far) Tx=this.Width-Wysokosc;
 
 				M.Translate(Tx,Ty);

@@ -101,7 +101,7 @@ namespace RenvaVik.Controls
 				else
 					bu=_color;
 			}
-			PG.CenterPoint=new PointF(System.Convert.ToInt32((Width+_gruboscRamki)/3),System.Convert.ToInt32((Height+_gruboscRamki)/3));
+			PG.CenterPoint=new PointF((Width+_gruboscRamki)/3,(Height+_gruboscRamki)/3);
 			PG.SurroundColors=new Color[]{bu};
 			e.Graphics.FillRectangle(PG,0,0,Width,Height);
 			Pen P=new Pen(this._kolorRamki,_gruboscRamki);
