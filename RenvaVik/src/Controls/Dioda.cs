@@ -83,26 +83,26 @@ namespace RenvaVik.Controls
 			GraphicsPath GP=new GraphicsPath();
 			GP.AddEllipse(_gruboscRamki-1,_gruboscRamki-1,Width+1 -_gruboscRamki*2,Height+1-_gruboscRamki*2);
 			PathGradientBrush PG=new PathGradientBrush(GP);
-			Color bu;
+			Color surroundColor;
 			// korekta jasnoœci
 			if (DiodeState==false)
 			{
 				PG.CenterColor=HSBColor.ShiftBrighness(Color.White,-100);
 				if (Licznik>0)
-					bu=HSBColor.ShiftBrighness(_color,(-(Licznik*(_Wygaszenie/_Krokow))));
+					surroundColor=HSBColor.ShiftBrighness(_color,(-(Licznik*(_Wygaszenie/_Krokow))));
 				else
-					bu=HSBColor.ShiftBrighness(_color,(-_Wygaszenie));
+					surroundColor=HSBColor.ShiftBrighness(_color,(-_Wygaszenie));
 			}
 			else
 			{
 				PG.CenterColor=HSBColor.ShiftBrighness(Color.White,0);
 				if (Licznik>0)
-					bu=HSBColor.ShiftBrighness(_color,(-((_Krokow-Licznik)*(_Wygaszenie/_Krokow))));
+					surroundColor=HSBColor.ShiftBrighness(_color,(-((_Krokow-Licznik)*(_Wygaszenie/_Krokow))));
 				else
-					bu=_color;
+					surroundColor=_color;
 			}
 			PG.CenterPoint=new PointF((Width+_gruboscRamki)/3,(Height+_gruboscRamki)/3);
-			PG.SurroundColors=new Color[]{bu};
+			PG.SurroundColors=new Color[]{surroundColor};
 			e.Graphics.FillRectangle(PG,0,0,Width,Height);
 			Pen P=new Pen(this._kolorRamki,_gruboscRamki);
 			e.Graphics.DrawEllipse(P,_gruboscRamki/2,_gruboscRamki/2,Width-(_gruboscRamki/2)*2-1,Height-(_gruboscRamki/2)*2-1);
