@@ -24,12 +24,12 @@ namespace RenvaVik.Functions
 			Encryptor = TDESAlgorithm.CreateEncryptor();   
 			byte[] outputBuffer = Encryptor.TransformFinalBlock(bufor, 0, bufor.Length);   
 			TDESAlgorithm.Clear();   
-			string texxt="";
+			string encrypted="";
 			for (int i=0;i<outputBuffer.Length;i++)
 			{
-				texxt=texxt+(char)outputBuffer[i];
+				encrypted=encrypted+(char)outputBuffer[i];
 			}
-			return texxt;
+			return encrypted;
 		}
 		static public string DecryptText(string tekst, string klucz)
 		{
