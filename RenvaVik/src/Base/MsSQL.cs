@@ -306,8 +306,7 @@ namespace RenvaVik.Base
 		public object Clone()
 		{
 			// One made from a connection string has no server, database or user: it is cloned from the string.
-			MsSQL ret = sServer == null ? new MsSQL(SqlConStr) : new MsSQL(this.sServer,this.sDataBase,this.sUser,this.sPassword,this.sApplicationName);
-			return ret;
+			return sServer == null ? new MsSQL(SqlConStr) : new MsSQL(this.sServer,this.sDataBase,this.sUser,this.sPassword,this.sApplicationName);
 		}
 
 		public void Dispose ()

@@ -199,8 +199,7 @@ namespace RenvaVik.Base
         public object Clone()
         {
             // The password is copied too, so the clone can log in on its own.
-            PostgreSQL postgre = new PostgreSQL(this.Server, this.DataBase, this.User, this.Password, this.OleDb);
-            return postgre;
+            return new PostgreSQL(this.Server, this.DataBase, this.User, this.Password, this.OleDb);
         }
 
 

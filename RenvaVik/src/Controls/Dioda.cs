@@ -114,8 +114,7 @@ namespace RenvaVik.Controls
 		{
 			GraphicsPath gp=new GraphicsPath();
 			gp.AddEllipse(_gruboscRamki/2-1,_gruboscRamki/2-1,Width-(_gruboscRamki/2)*2+1,Height-(_gruboscRamki/2)*2+1);
-			Region R=new Region(gp);
-			return R;
+			return new Region(gp);
 		}
 		#endregion
 		#region Public Properties

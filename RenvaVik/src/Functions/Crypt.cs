@@ -66,8 +66,7 @@ namespace RenvaVik.Functions
 			{
 				byte[] encData_byte = new byte[data.Length];
 				encData_byte = System.Text.Encoding.UTF8.GetBytes(data);
-				string encodedData = Convert.ToBase64String(encData_byte);
-				return encodedData;
+				return Convert.ToBase64String(encData_byte);
 			}
 			catch(Exception e)
 			{
@@ -85,8 +84,7 @@ namespace RenvaVik.Functions
 				int charCount = utf8Decode.GetCharCount(todecode_byte, 0, todecode_byte.Length);
 				char[] decoded_char = new char[charCount];
 				utf8Decode.GetChars(todecode_byte, 0, todecode_byte.Length, decoded_char, 0);
-				string resu=new String(decoded_char);
-				return resu;
+				return new String(decoded_char);
 			}
 			catch
 			{
