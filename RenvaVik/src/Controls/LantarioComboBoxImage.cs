@@ -20,7 +20,7 @@ namespace RenvaVik.Controls
         /// Created empty, so the image width used for indenting text is the ImageList default until
         /// a list is assigned.
         /// </summary>
-        private ImageList image = new ImageList();
+        private ImageList imageList = new ImageList();
 
         public LantarioComboBoxImage()
         {
@@ -37,8 +37,8 @@ namespace RenvaVik.Controls
         /// </summary>
         public ImageList ImageList
         {
-            get { return image; }
-            set { image = value; }
+            get { return imageList; }
+            set { imageList = value; }
         }
         #endregion Własciwości
 
@@ -50,7 +50,7 @@ namespace RenvaVik.Controls
             // is shown instead, with the same indent.
             if (e.Index < 0)
             {
-                e.Graphics.DrawString(this.Text, e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left + image.ImageSize.Width, e.Bounds.Top);
+                e.Graphics.DrawString(this.Text, e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left + imageList.ImageSize.Width, e.Bounds.Top);
             }
             else
             {
@@ -76,16 +76,16 @@ namespace RenvaVik.Controls
                         if (item.ImageIndex != -1 && item.ImageIndex < this.ImageList.Images.Count)
                         {
                             ImageList.Draw(e.Graphics, e.Bounds.Left, e.Bounds.Top, item.ImageIndex);
-                            e.Graphics.DrawString(item.Text, font, new SolidBrush(color), e.Bounds.Left + image.ImageSize.Width, e.Bounds.Top);
+                            e.Graphics.DrawString(item.Text, font, new SolidBrush(color), e.Bounds.Left + imageList.ImageSize.Width, e.Bounds.Top);
                         }
                         else
                         {
-                            e.Graphics.DrawString(item.Text, font, new SolidBrush(color), e.Bounds.Left + image.ImageSize.Width, e.Bounds.Top);
+                            e.Graphics.DrawString(item.Text, font, new SolidBrush(color), e.Bounds.Left + imageList.ImageSize.Width, e.Bounds.Top);
                         }
                 }
                 else
                 {
-                    e.Graphics.DrawString(this.Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left + image.ImageSize.Width, e.Bounds.Top);
+                    e.Graphics.DrawString(this.Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor), e.Bounds.Left + imageList.ImageSize.Width, e.Bounds.Top);
                 }
             }
             // Background and focus rectangle were drawn first, so the image and text lie on top of
