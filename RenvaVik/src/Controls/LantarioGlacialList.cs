@@ -20,7 +20,7 @@ namespace RenvaVik.Controls
         /// Text form of the NoDataFont designer default; the Font object itself is created
         /// separately in _NoDataFont.
         /// </summary>
-        private const string DEFAULT_FONT_TIMES = "Verdana; 8pt; style=Bold";
+        private const string DEFAULT_NO_DATA_FONT = "Verdana; 8pt; style=Bold";
         /// <summary>
         /// Index of the column that fills the remaining width. -1, or any index outside the column
         /// range, turns column sizing off, while InvalidateF still repaints.
@@ -171,7 +171,7 @@ namespace RenvaVik.Controls
         #region Właściwości
         [Browsable(true)]
         [Category("Options")]
-        [DefaultValue(typeof(Font), DEFAULT_FONT_TIMES)]
+        [DefaultValue(typeof(Font), DEFAULT_NO_DATA_FONT)]
         [Description("Czcionka tekstu")]
         public Font NoDataFont
         {
