@@ -173,7 +173,7 @@ namespace RenvaVik.Base
 			// jeœli wszystko posz³o jak nale¿y
 			// The string is kept as set: once the connection has opened, ConnectionString no longer
 			// holds the password, so restoring from it would leave a connection that cannot open.
-			string C=SqlConStr;
+			string previous=SqlConStr;
 			try
 			{
 				con.Close();
@@ -184,7 +184,7 @@ namespace RenvaVik.Base
 			}
 			catch
 			{
-				con.ConnectionString = SqlConStr = C;
+				con.ConnectionString = SqlConStr = previous;
 				return false;
 			}
 		}
