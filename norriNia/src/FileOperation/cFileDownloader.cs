@@ -16,6 +16,7 @@ namespace norriNia.FileOperation
         private UInt16 PackSize = 512;
         private bool _IsChache = false;
         private byte? _CRC8 = null;
+        private bool _FileInfoReceived = false;
 
 
         private bool _EnableCache = true;
@@ -109,29 +110,10 @@ namespace norriNia.FileOperation
                         _index = 0;
                         _FileSize = di.FileSize;
                         _data = new byte[] { };
-
-                        if (_CRC8.HasValue && _EnableCache)
+                        _FileInfoReceived = true;
+                        if (_CRC8.HasValue || !_EnableCache) // with caching on, the choice waits for the CRC's reply too
                         {
-                            cFileCache FBuffer = _FileSize <= int.MaxValue ? Buffer.Find(FileName, _CRC8.Value, (int)_FileSize) : null;
-                            if (FBuffer != null)
-                            {
-                                tm.Stop();
-                                _data = FBuffer.Data;
-                                _index = _data.Length;
-                                _IsChache = true;
-                                PostCallback(FilePartDownloadedEventHandler, EventArgs.Empty);
-                                _StopDownload = DateTime.Now;
-                                _CurrentState = eState.Ok;
-                                PostCallback(FileDownloadCompleteEventHandler, EventArgs.Empty);
-                            }
-                            else
-                            {
-                                GetPack();
-                            }
-                        }
-                        else
-                        {
-                            GetPack();
+                            GetFromCacheOrPacks();
                         }
                     }
                     break;
@@ -150,6 +132,10 @@ namespace norriNia.FileOperation
                     {
                         data_DiskFileCRC di = (data_DiskFileCRC)args.Command.RcvData;
                         _CRC8 = di.CRC8;
+                        if (_FileInfoReceived)
+                        {
+                            GetFromCacheOrPacks();
+                        }
                     }
                     break;
 
@@ -197,6 +183,33 @@ namespace norriNia.FileOperation
                         }
                     }
                     break;
+            }
+        }
+
+        private void GetFromCacheOrPacks()
+        {
+            if (_CRC8.HasValue && _EnableCache)
+            {
+                cFileCache FBuffer = _FileSize <= int.MaxValue ? Buffer.Find(FileName, _CRC8.Value, (int)_FileSize) : null;
+                if (FBuffer != null)
+                {
+                    tm.Stop();
+                    _data = FBuffer.Data;
+                    _index = _data.Length;
+                    _IsChache = true;
+                    PostCallback(FilePartDownloadedEventHandler, EventArgs.Empty);
+                    _StopDownload = DateTime.Now;
+                    _CurrentState = eState.Ok;
+                    PostCallback(FileDownloadCompleteEventHandler, EventArgs.Empty);
+                }
+                else
+                {
+                    GetPack();
+                }
+            }
+            else
+            {
+                GetPack();
             }
         }
 
@@ -334,6 +347,7 @@ namespace norriNia.FileOperation
                 _StartDownload = DateTime.Now;
                 _Abort = false;
                 _CRC8 = null; // the previous file's CRC must not pick this file's cache
+                _FileInfoReceived = false;
                 dallemex.SendNow(cCommand.GetCmd(eCommandName.Disk_GetFileInfo, new data_DiskFileName(FileName)), IDT);
                 if (_EnableCache)
                 {
