@@ -22,10 +22,14 @@ static class Ui
     static SynchronizationContext Start()
     {
         SynchronizationContext ctx = null;
+        Exception error = null;
         ManualResetEvent ready = new ManualResetEvent(false);
         Thread th = new Thread(() =>
         {
-            ctx = new WindowsFormsSynchronizationContext();
+            // A display that fails to open is thrown to the tests: unhandled here, it left the
+            // runner hanging in its exit, and tests/run.sh never ran the tests once more.
+            try { ctx = new WindowsFormsSynchronizationContext(); }
+            catch (Exception e) { error = e; ready.Set(); return; }
             SynchronizationContext.SetSynchronizationContext(ctx);
             ready.Set();
             Application.Run();
@@ -33,6 +37,7 @@ static class Ui
         th.SetApartmentState(ApartmentState.STA);
         th.Start();
         ready.WaitOne();
+        if (error != null) throw new Exception("The UI thread did not start", error);
         return ctx;
     }
 
